@@ -1,0 +1,18 @@
+namespace Lordetro.Em2s.TimeSeries.PostgreSql.Models;
+
+/// <summary>
+/// Binary forecast sample per status, linked by ForecastId to the forecast header.
+/// </summary>
+public class PostgreSqlTimeSeriesForecastDataSampleStatusRecordBinary
+{
+    public int ForecastId { get; set; }
+
+    public DateTime Time { get; set; }
+    public DateTime UpdatedTime { get; set; }
+    public byte Status { get; set; }
+    public byte[]? Value { get; set; }
+    public byte Quality { get; set; }
+    public bool? IsIgnored { get; set; }
+    public bool IsValid { get; set; }
+    public string? Tags { get; set; }
+}

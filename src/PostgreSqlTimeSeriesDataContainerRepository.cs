@@ -3,8 +3,8 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Dapper;
-using FendaVia.Em2s;
-using FendaVia.Em2s.TimeSeries;
+using RallavikSystems.Em2s;
+using RallavikSystems.Em2s.TimeSeries;
 using Npgsql;
 using Lordetro.Em2s.TimeSeries.PostgreSql.Models;
 

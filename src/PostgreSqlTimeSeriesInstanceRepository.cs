@@ -4,9 +4,9 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Dapper;
-using FendaVia.Em2s;
-using FendaVia.Em2s.TimeSeries;
-using FendaVia.Em2s.TimeSeries.Instances;
+using RallavikSystems.Em2s;
+using RallavikSystems.Em2s.TimeSeries;
+using RallavikSystems.Em2s.TimeSeries.Instances;
 using Npgsql;
 
 namespace Lordetro.Em2s.TimeSeries.PostgreSql;

@@ -1,9 +1,8 @@
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
-using FendaVia.Em2s;
-using FendaVia.Em2s.TimeSeries;
-using FendaVia.Em2s.TimeSeries.Instances;
-using FendaVia.Em2s.TimeSeries.Sql;
+using RallavikSystems.Em2s;
+using RallavikSystems.Em2s.TimeSeries;
+using RallavikSystems.Em2s.TimeSeries.Instances;
 using Lordetro.Em2s.TimeSeries.PostgreSql.Models;
 using System.Collections.ObjectModel;
 
@@ -61,7 +60,7 @@ public class PostgreSqlDataSamplesCommentRepository : IDataSamplesCommentReposit
             await using PostgreSqlTimeSeriesContext context = new(dbContextOptions);
             // Comments attach to the instance stored under this fixed sample type, so every method
             // looks it up the same way.
-            FendaVia.Em2s.TimeSeries.Instances.TimeSeriesInstance timeSeriesInstance = await instanceRepository.GetAsync(dataContainer, timeSeries.Id, TimeSeriesDataSampleDouble, cancellationToken);
+            RallavikSystems.Em2s.TimeSeries.Instances.TimeSeriesInstance timeSeriesInstance = await instanceRepository.GetAsync(dataContainer, timeSeries.Id, TimeSeriesDataSampleDouble, cancellationToken);
             Microsoft.EntityFrameworkCore.ChangeTracking.EntityEntry<PostgreSqlDataSampleComment> insertedComment = await context.DataSampleComments.AddAsync(new PostgreSqlDataSampleComment
             {
                 Message = commentCreationPersistence.Message,
@@ -109,7 +108,7 @@ public class PostgreSqlDataSamplesCommentRepository : IDataSamplesCommentReposit
         ValidationHelper.IsNotNull(dataSampleCommentDeletionCriteria, nameof(dataSampleCommentDeletionCriteria));
 
         await using PostgreSqlTimeSeriesContext context = new(dbContextOptions);
-        FendaVia.Em2s.TimeSeries.Instances.TimeSeriesInstance timeSeriesInstance = await instanceRepository.GetAsync(dataContainer, timeSeries.Id, TimeSeriesDataSampleDouble, cancellationToken);
+        RallavikSystems.Em2s.TimeSeries.Instances.TimeSeriesInstance timeSeriesInstance = await instanceRepository.GetAsync(dataContainer, timeSeries.Id, TimeSeriesDataSampleDouble, cancellationToken);
         // Link entities are built from the key values alone rather than loaded, so RemoveRange
         // marks them deleted directly; a time with no matching row makes the save fail instead of
         // being skipped.
@@ -137,7 +136,7 @@ public class PostgreSqlDataSamplesCommentRepository : IDataSamplesCommentReposit
         ValidationHelper.IsNotNull(criteria, nameof(criteria));
 
         await using PostgreSqlTimeSeriesContext context = new(dbContextOptions);
-        FendaVia.Em2s.TimeSeries.Instances.TimeSeriesInstance timeSeriesInstance = await instanceRepository.GetAsync(dataContainer, timeSeries.Id, TimeSeriesDataSampleDouble, cancellationToken);
+        RallavikSystems.Em2s.TimeSeries.Instances.TimeSeriesInstance timeSeriesInstance = await instanceRepository.GetAsync(dataContainer, timeSeries.Id, TimeSeriesDataSampleDouble, cancellationToken);
         // An Id in the criteria selects by comment alone and ignores the interval; without an Id,
         // a sample matches when its time lies inside the interval, bounds included, or every
         // sample of the instance matches when both bounds are null.

@@ -158,10 +158,10 @@ namespace Lordetro.Em2s.TimeSeries.PostgreSql.Migrations
             // This runs after all the tables have been moved, so the objects the scripts create,
             // and the tables they refer to, resolve inside "em2s". If it ran before the moves, the
             // scripts would find the tables still in the default schema.
-            SqlScriptReader.ExecuteSqlFromResource(migrationBuilder, sqlScriptsToEmbed, schemaName: "em2s");
+            SqlScriptReader.ExecuteSqlFromResource(migrationBuilder, sqlScriptsToEmbed, schema: "em2s");
             // Triggers are attached to tables, so this call depends on the moved tables already
             // being in "em2s". It runs after the procedures, in the list order given above.
-            SqlScriptReader.ExecuteSqlFromResource(migrationBuilder, triggerSqlScriptsToEmbed, schemaName: "em2s");
+            SqlScriptReader.ExecuteSqlFromResource(migrationBuilder, triggerSqlScriptsToEmbed, schema: "em2s");
         }
 
         /// <summary>

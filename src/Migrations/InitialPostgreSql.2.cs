@@ -352,7 +352,7 @@ namespace Lordetro.Em2s.TimeSeries.PostgreSql.Migrations
                         column: x => x.data_container_id,
                         principalTable: "TimeSeriesDataContainer",
                         principalColumn: "id",
-                        onDelete: Microsoft.EntityFrameworkCore.ReferentialAction.Cascade);
+                        onDelete: Microsoft.EntityFrameworkCore.Migrations.ReferentialAction.Cascade);
                 });
 
             // This table links a comment to one sample time of one instance. Because the key is
@@ -419,71 +419,6 @@ namespace Lordetro.Em2s.TimeSeries.PostgreSql.Migrations
                 name: "ix_time_series_instance_data_sample_comments_comment_id",
                 table: "TimeSeriesInstanceDataSampleComment",
                 column: "comment_id");
-        }
-
-        /// <inheritdoc />
-        protected override void Down(Microsoft.EntityFrameworkCore.Migrations.MigrationBuilder migrationBuilder)
-        {
-            // Tables are dropped dependants first. The comment link table goes before the comment
-            // and instance tables, and instances go before containers, so no remaining foreign key
-            // blocks a drop.
-            migrationBuilder.DropTable(
-                name: "TimeSeriesDataSampleBinary");
-
-            migrationBuilder.DropTable(
-                name: "TimeSeriesDataSampleDouble");
-
-            migrationBuilder.DropTable(
-                name: "TimeSeriesDataSampleHistoryBinary");
-
-            migrationBuilder.DropTable(
-                name: "TimeSeriesDataSampleHistoryDouble");
-
-            migrationBuilder.DropTable(
-                name: "TimeSeriesDataSampleStatusRecordBinary");
-
-            migrationBuilder.DropTable(
-                name: "TimeSeriesDataSampleStatusRecordDouble");
-
-            migrationBuilder.DropTable(
-                name: "TimeSeriesForecastDataSampleBinary");
-
-            migrationBuilder.DropTable(
-                name: "TimeSeriesForecastDataSampleDouble");
-
-            migrationBuilder.DropTable(
-                name: "TimeSeriesForecastDataSampleHistoryBinary");
-
-            migrationBuilder.DropTable(
-                name: "TimeSeriesForecastDataSampleHistoryDouble");
-
-            migrationBuilder.DropTable(
-                name: "TimeSeriesForecastDataSampleStatusRecordBinary");
-
-            migrationBuilder.DropTable(
-                name: "TimeSeriesForecastDataSampleStatusRecordDouble");
-
-            // The comment link table must be dropped before DataSampleComment and
-            // TimeSeriesInstance, because both of its foreign keys point at them.
-            migrationBuilder.DropTable(
-                name: "TimeSeriesInstanceDataSampleComment");
-
-            migrationBuilder.DropTable(
-                name: "TimeSeriesForecastBinary");
-
-            migrationBuilder.DropTable(
-                name: "TimeSeriesForecastDouble");
-
-            migrationBuilder.DropTable(
-                name: "DataSampleComment");
-
-            // Instances are dropped after every table that references them and before the
-            // container table, which their cascading key points at.
-            migrationBuilder.DropTable(
-                name: "TimeSeriesInstance");
-
-            migrationBuilder.DropTable(
-                name: "TimeSeriesDataContainer");
         }
     }
 }

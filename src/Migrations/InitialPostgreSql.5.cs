@@ -8,8 +8,6 @@ using System.Linq.Expressions;
 
 namespace Lordetro.Em2s.TimeSeries.PostgreSql.Migrations
 {
-    [DbContext(typeof(PostgreSqlTimeSeriesContext))]
-    [Migration("20230503101354_InitialPostgreSql")]
     public partial class InitialPostgreSql : Migration
     {
         [Serializable]

@@ -7,8 +7,6 @@ using Microsoft.EntityFrameworkCore.Migrations;
 
 namespace Lordetro.Em2s.TimeSeries.PostgreSql.Migrations
 {
-    [DbContext(typeof(PostgreSqlTimeSeriesContext))]
-    [Migration("20230503101354_InitialPostgreSql")]
     /// <inheritdoc />
     public partial class InitialPostgreSql : Migration
     {

@@ -1,9 +1,8 @@
 using Dapper;
 using NpgsqlTypes;
-using FendaVia.Em2s;
-using Lordetro.Em2s.TimeSeries.PostgreSql.Scalar.Models;
-using FendaVia.Em2s.TimeSeries;
-using FendaVia.Em2s.TimeSeries.Instances;
+using RallavikSystems.Em2s;
+using RallavikSystems.Em2s.TimeSeries;
+using RallavikSystems.Em2s.TimeSeries.Instances;
 using Lordetro.Em2s.TimeSeries.PostgreSql.Models;
 using Npgsql;
 
@@ -30,7 +29,7 @@ public static class PostgreSqlDataSampleAccessor<T>
         // rather than returning an empty result that looks like a series with no data.
         ValidationHelper.IsPositive(timeSeriesInstance.Id, nameof(timeSeriesInstance.Id));
 
-        return await DapperDataSampleAccessor<T>.GetDataSamplesWithInIntervalAsync(
+        return await PostgreSql.PostgreSqlDataSampleAccessor<T>.GetDataSamplesWithInIntervalAsync(
             npgsqlConnection, query, timeSeriesInstance, sqlQuery, valueReader, token);
     }
 
@@ -49,7 +48,7 @@ public static class PostgreSqlDataSampleAccessor<T>
 
         // Same checks as the interval read; the instant query and the interval query differ only
         // in the SQL text and query type passed through.
-        return await DapperDataSampleAccessor<T>.GetDataSamplesForInstantAsync(
+        return await PostgreSql.PostgreSqlDataSampleAccessor<T>.GetDataSamplesForInstantAsync(
             npgsqlConnection, query, timeSeriesInstance, sqlQuery, valueReader, token);
     }
 }

@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using RallavikSystems.Em2s;
 using RallavikSystems.Em2s.TimeSeries;
 using RallavikSystems.Em2s.TimeSeries.Instances;
-using Lordetro.Em2s.TimeSeries.PostgreSql.DataSample;
 using Npgsql;
 
 namespace Lordetro.Em2s.TimeSeries.PostgreSql.Binary.History

@@ -6,8 +6,6 @@ using RallavikSystems.Em2s;
 using RallavikSystems.Em2s.TimeSeries;
 using RallavikSystems.Em2s.TimeSeries.DataSamples;
 using RallavikSystems.Em2s.TimeSeries.Instances;
-using RallavikSystems.Em2s.TimeSeries.TimeSeriesDataSampleChangesets;
-using Lordetro.Em2s.Common.EntityFramework;
 using Lordetro.Em2s.TimeSeries.PostgreSql.Models;
 using System;
 using Microsoft.FeatureManagement;
@@ -21,7 +19,6 @@ using System.Threading.Tasks;
 using ValidationHelper = RallavikSystems.Em2s.ValidationHelper;
 using Lordetro.Em2s.TimeSeries.PostgreSql.Scalar;
 using Lordetro.Em2s.TimeSeries.PostgreSql.Scalar.Observed;
-using RallavikSystems.Em2s.TimeSeries.Scalar;
 
 namespace Lordetro.Em2s.TimeSeries.PostgreSql.Binary.Observed;
 

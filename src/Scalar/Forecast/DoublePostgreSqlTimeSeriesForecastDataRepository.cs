@@ -160,7 +160,7 @@ public class DoublePostgreSqlTimeSeriesForecastDataRepository : ITimeSeriesForec
         {
             var timeSeriesInstance = await instanceRepository.GetAsync(dataContainer, timeSeries[i].Id, TimeSeriesForecastDouble, cancellationToken);
 
-            var forecasts = await PostgreSqlDataSampleAccessor<double>.GetForecastDataSamplesAsync(connection, query, timeSeriesInstance, sqlQueryGetIntervalQuery, valueReader, cancellationToken);
+            var forecasts = await PostgreSql.PostgreSqlDataSampleAccessor<double>.GetForecastDataSamplesAsync(connection, query, timeSeriesInstance, sqlQueryGetIntervalQuery, valueReader, cancellationToken);
 
 
             // Results keep the same index as the requested series.
@@ -200,12 +200,12 @@ public class DoublePostgreSqlTimeSeriesForecastDataRepository : ITimeSeriesForec
         var forecastDtos = await connection.QueryAsync<TimeSeriesForecastPersistenceDto>(commandDefinition);
         // Every requested series appears in the result, with an empty list when no forecast time
         // falls in the interval.
-        var result = timeSeries.ToDictionary(ts => (ts), _ => new List<Forecast>());
+        var result = timeSeries.ToDictionary(ts => (ts), _ => new List<RallavikSystems.Em2s.TimeSeries.ForecastData.Forecast>());
         foreach (var g in forecastDtos.GroupBy(f => f.Instance_Id))
         {
             var timeSeriesForecast = timeSeriesInstanceIdToTimeSeriesMap[g.Key];
             // Database times are marked as UTC and rounded to whole seconds before being returned.
-            var forecasts = g.Select(f => new Forecast(DateTimeHelper.RoundToSeconds(DateTime.SpecifyKind(f.Time, DateTimeKind.Utc)))).ToList();
+            var forecasts = g.Select(f => new RallavikSystems.Em2s.TimeSeries.ForecastData.Forecast(DateTimeHelper.RoundToSeconds(DateTime.SpecifyKind(f.Time, DateTimeKind.Utc)))).ToList();
 
             result[timeSeriesForecast].AddRange(forecasts);
         }

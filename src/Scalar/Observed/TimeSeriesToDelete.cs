@@ -1,4 +1,4 @@
-using FendaVia.Em2s.TimeSeries;
+using RallavikSystems.Em2s.TimeSeries;
 
 namespace Lordetro.Em2s.TimeSeries.PostgreSql.Scalar.Observed;
 
@@ -13,8 +13,8 @@ internal sealed class TimeSeriesToDelete
     {
         // The instance id and criteria are checked once here, so both getters can rely on a valid
         // id and a non-null source.
-        FendaVia.Em2s.ValidationHelper.IsValidId(instanceId, "instanceId");
-        FendaVia.Em2s.ValidationHelper.IsNotNull(timeSeriesCriteria, "timeSeriesCriteria");
+        RallavikSystems.Em2s.ValidationHelper.IsValidId(instanceId, "instanceId");
+        RallavikSystems.Em2s.ValidationHelper.IsNotNull(timeSeriesCriteria, "timeSeriesCriteria");
 
         InstanceId = instanceId;
         this.timeSeriesCriteria = timeSeriesCriteria;

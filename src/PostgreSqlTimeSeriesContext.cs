@@ -75,6 +75,7 @@ public class PostgreSqlTimeSeriesContext : DbContext
             // Container names are unique. Inserting a duplicate name fails at SaveChanges with a
             // constraint violation.
             entity.HasIndex(e => e.Name, "UQ_TimeSeriesDataContainer")
+                .HasDatabaseName("UQ_TimeSeriesDataContainer")
                 .IsUnique();
 
             entity.Property(e => e.Name)
@@ -204,6 +205,7 @@ public class PostgreSqlTimeSeriesContext : DbContext
             // At most one binary forecast per instance per issue time, to the second. Storing a
             // second forecast for the same instant and second violates this index.
             entity.HasIndex(e => new { e.InstanceId, e.Time }, "UQ_TimeSeriesForecastBinary")
+                .HasDatabaseName("UQ_TimeSeriesForecastBinary")
                 .IsUnique();
 
             entity.Property(e => e.Time).HasColumnType("timestamp(0) without time zone");
@@ -330,6 +332,7 @@ public class PostgreSqlTimeSeriesContext : DbContext
 
             // At most one numeric forecast per instance per issue time, to the second.
             entity.HasIndex(e => new { e.InstanceId, e.Time }, "UQ_TimeSeriesForecastDouble")
+                .HasDatabaseName("UQ_TimeSeriesForecastDouble")
                 .IsUnique();
 
             entity.Property(e => e.Time).HasColumnType("timestamp(0) without time zone");
@@ -342,6 +345,7 @@ public class PostgreSqlTimeSeriesContext : DbContext
             // A time series appears at most once per data container. The same TimeSeriesId may
             // exist in different containers as separate instances.
             entity.HasIndex(e => new { e.DataContainerId, e.TimeSeriesId }, "UQ_TimeSeriesInstance")
+                .HasDatabaseName("UQ_TimeSeriesInstance")
                 .IsUnique();
 
             entity.Property(e => e.LastComputeTime).HasColumnType("timestamp(0) without time zone");

@@ -11,7 +11,7 @@ public class SchemaTests(DatabaseFixture database)
         await using var connection = await database.Provider.GetDataSource().OpenConnectionAsync();
 
         var tables = (await connection.QueryAsync<string>("SELECT table_name FROM information_schema.tables WHERE table_schema = 'em2s'")).ToHashSet();
-        Assert.Equal(18, tables.Count);
+        Assert.Equal(19, tables.Count);
         Assert.Contains("DataSampleHistorizationOption", tables);
 
         var routines = (await connection.QueryAsync<string>("SELECT routine_name FROM information_schema.routines WHERE routine_schema = 'em2s'")).ToHashSet();

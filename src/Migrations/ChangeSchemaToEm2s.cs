@@ -139,7 +139,11 @@ namespace Lordetro.Em2s.TimeSeries.PostgreSql.Migrations
             var sqlScriptsToEmbed = new List<string>
             {
                  "Lordetro.Em2s.TimeSeries.PostgreSql.Migrations.Programmability.Procedures.AddDataSampleDoubleProcedure.sql",
-                 "Lordetro.Em2s.TimeSeries.PostgreSql.Migrations.Programmability.Procedures.DeleteDataSampleRecordsDoubleProcedure.sql"
+                 "Lordetro.Em2s.TimeSeries.PostgreSql.Migrations.Programmability.Procedures.DeleteDataSampleRecordsDoubleProcedure.sql",
+                 "Lordetro.Em2s.TimeSeries.PostgreSql.Migrations.Programmability.Procedures.AddDataSampleBinaryProcedure.sql",
+                 "Lordetro.Em2s.TimeSeries.PostgreSql.Migrations.Programmability.Procedures.DeleteDataSampleRecordsBinaryProcedure.sql",
+                 "Lordetro.Em2s.TimeSeries.PostgreSql.Migrations.Programmability.Procedures.AddForecastDataSampleDoubleProcedure.sql",
+                 "Lordetro.Em2s.TimeSeries.PostgreSql.Migrations.Programmability.Procedures.AddForecastDataSampleBinaryProcedure.sql"
             };
 
             // Trigger scripts are kept in a separate list so that they run after every procedure
@@ -153,7 +157,9 @@ namespace Lordetro.Em2s.TimeSeries.PostgreSql.Migrations
                 "Lordetro.Em2s.TimeSeries.PostgreSql.Migrations.Programmability.Triggers.AfterUpdateOfStatusOnTimeSeriesDataSampleDouble.sql",
                 "Lordetro.Em2s.TimeSeries.PostgreSql.Migrations.Programmability.Triggers.AfterUpdateOnTimeSeriesDataSampleDouble.sql",
                 "Lordetro.Em2s.TimeSeries.PostgreSql.Migrations.Programmability.Triggers.AfterUpdateOnTimeSeriesDataSampleStatusRecordDouble.sql",
-                "Lordetro.Em2s.TimeSeries.PostgreSql.Migrations.Programmability.Triggers.RaiseExceptionCommentTrigger.sql"
+                "Lordetro.Em2s.TimeSeries.PostgreSql.Migrations.Programmability.Triggers.RaiseExceptionCommentTrigger.sql",
+                "Lordetro.Em2s.TimeSeries.PostgreSql.Migrations.Programmability.Triggers.AfterInsertOnTimeSeriesDataSampleBinary.sql",
+                "Lordetro.Em2s.TimeSeries.PostgreSql.Migrations.Programmability.Triggers.AfterUpdateOnTimeSeriesDataSampleBinary.sql"
             };
             // This runs after all the tables have been moved, so the objects the scripts create,
             // and the tables they refer to, resolve inside "em2s". If it ran before the moves, the

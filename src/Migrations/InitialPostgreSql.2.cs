@@ -419,6 +419,24 @@ namespace Lordetro.Em2s.TimeSeries.PostgreSql.Migrations
                 name: "ix_time_series_instance_data_sample_comments_comment_id",
                 table: "TimeSeriesInstanceDataSampleComment",
                 column: "comment_id");
+
+            migrationBuilder.CreateTable(
+                name: "DataSampleHistorizationOption",
+                columns: table => new
+                {
+                    id = table.Column<int>(type: "integer", nullable: false)
+                        .Annotation("Npgsql:ValueGenerationStrategy", Npgsql.EntityFrameworkCore.PostgreSQL.Metadata.NpgsqlValueGenerationStrategy.IdentityByDefaultColumn),
+                    enable_for_observed_scalar_data = table.Column<bool>(type: "boolean", nullable: false),
+                    enable_for_forecast_scalar_data = table.Column<bool>(type: "boolean", nullable: false),
+                    enable_for_observed_binary_data = table.Column<bool>(type: "boolean", nullable: false),
+                    enable_for_forecast_binary_data = table.Column<bool>(type: "boolean", nullable: false)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("pk_data_sample_historization_option", x => x.id);
+                });
+
+            migrationBuilder.Sql(Programmability.Constraints.AddConstraint());
         }
     }
 }

@@ -23,6 +23,8 @@ public static class NpgsqlConfigurationExtensions
         // value kind (binary, double) has a variant for observed and forecast samples, history and
         // status records. A type that is not mapped here cannot be sent or read as a composite
         // parameter. The mappings apply only to data sources built from this builder afterwards.
+        // These types are the tables' row types, which Npgsql loads only when asked to.
+        builder.ConfigureTypeLoading(typeLoading => typeLoading.EnableTableCompositesLoading());
         _ = builder.MapComposite<PostgreSqlTimeSeriesDataSampleBinary>("TimeSeriesDataSampleBinary")
                    .MapComposite<PostgreSqlTimeSeriesDataSampleHistoryBinary>("TimeSeriesDataSampleHistoryBinary")
                    .MapComposite<PostgreSqlTimeSeriesDataSampleStatusRecordBinary>("TimeSeriesDataSampleStatusRecordBinary")

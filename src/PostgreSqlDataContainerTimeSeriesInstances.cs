@@ -70,8 +70,8 @@ public sealed class PostgreSqlDataContainerTimeSeriesInstances : IDataContainerT
         // awkward cast to int based on Postgres returning int4 type
         var identifier = new
         {
-            DataContainer_Id = dataContainer.Id,
-            Time_Series_Id = timeSeriesId
+            dataContainerId = dataContainer.Id,
+            timeSeriesId = timeSeriesId
         };
 
         var sql = PostgreSqlInstanceQueryBuilder.InsertTimeSeriesInstance;

@@ -614,7 +614,7 @@ public class DoublePostgreSqlTimeSeriesRepository : ITimeSeriesRepository<double
 
         var parameter = new
         {
-            propertiesToUpdate.Id,
+            InstanceId = propertiesToUpdate.Id,
             LastComputeTime = properties.LastComputeTime,
             LockTime = properties.LockTime
         };

@@ -265,13 +265,13 @@ public static class PostgreSqlDataSampleAccessor<TValue>
         // in that case.
         if (query.Status.Includes.Count > 0)
         {
-            var statusIncludes = query.Status.Includes.Select(p => p.Priority).ToArray();
+            var statusIncludes = query.Status.Includes.Select(p => (short)p.Priority).ToArray();
             command.Parameters.AddWithValue("statusInclude", statusIncludes);
         }
 
         if (query.Status.Excludes.Count > 0)
         {
-            var statusExcludes = query.Status.Excludes.Select(p => p.Priority).ToArray();
+            var statusExcludes = query.Status.Excludes.Select(p => (short)p.Priority).ToArray();
             command.Parameters.AddWithValue("statusExclude", statusExcludes);
         }
 

@@ -32,13 +32,10 @@ public sealed class DatabaseFixture
 
         using var context = new PostgreSqlDbContextFactory().CreateDbContext([ConnectionString]);
         context.Database.Migrate();
-        Options = Microsoft.Extensions.Options.Options.Create(new TimeSeriesRepositoryOptions { ConnectionString = ConnectionString });
-        Provider = new Em2sNpgsqlDataSourceProvider(Options);
+        Provider = new Em2sNpgsqlDataSourceProvider(Options.Create(new TimeSeriesRepositoryOptions { ConnectionString = ConnectionString }));
     }
 
     public string ConnectionString { get; }
-
-    public IOptions<TimeSeriesRepositoryOptions> Options { get; }
 
     public Em2sNpgsqlDataSourceProvider Provider { get; }
 }

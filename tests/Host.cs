@@ -9,6 +9,7 @@ using Lordetro.Em2s.TimeSeries.PostgreSql.Scalar.Observed;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging.Abstractions;
+using Microsoft.Extensions.Options;
 using Microsoft.FeatureManagement;
 using RallavikSystems.Em2s;
 using RallavikSystems.Em2s.TimeSeries;
@@ -36,7 +37,7 @@ public sealed class TextConverter : IDataSampleValueConverter<string>
 /// </summary>
 public sealed class Host
 {
-    public Host(DatabaseFixture database, bool disableChangesetOnSave = false)
+    public Host(DatabaseFixture database, bool disableChangesetOnSave = false, int blockSize = 1000)
     {
         var configuration = new ConfigurationBuilder()
             .AddInMemoryCollection(new Dictionary<string, string?>
@@ -45,7 +46,12 @@ public sealed class Host
             })
             .Build();
         var featureManager = new FeatureManager(new ConfigurationFeatureDefinitionProvider(configuration));
-        var options = database.Options;
+        var options = Options.Create(new TimeSeriesRepositoryOptions
+        {
+            ConnectionString = database.ConnectionString,
+            BlockSizeDataSamplesSaving = blockSize,
+            BlockSizeDataSamplesDeletion = blockSize,
+        });
         var provider = database.Provider;
 
         ContainerRepository = new PostgreSqlTimeSeriesDataContainerRepository(provider);
@@ -61,8 +67,10 @@ public sealed class Host
             featureManager, provider, Instances, doubleReader);
         BinaryForecasts = new BinaryPostgreSqlTimeSeriesForecastDataRepository<string>(Instances, featureManager, provider,
             NullLogger<BinaryPostgreSqlTimeSeriesForecastDataRepository<string>>.Instance, options, converter, binaryReader);
-        ContextOptions = new DbContextOptionsBuilder<PostgreSqlTimeSeriesContext>().UsePostgreSql(database.ConnectionString).Options;
-        Comments = new PostgreSqlDataSamplesCommentRepository((DbContextOptions<PostgreSqlTimeSeriesContext>)ContextOptions,
+        var contextOptions = new DbContextOptionsBuilder<PostgreSqlTimeSeriesContext>();
+        contextOptions.UsePostgreSql(database.ConnectionString);
+        ContextOptions = contextOptions.Options;
+        Comments = new PostgreSqlDataSamplesCommentRepository(ContextOptions,
             NullLogger<PostgreSqlDataSamplesCommentRepository>.Instance, Instances);
     }
 
@@ -72,7 +80,7 @@ public sealed class Host
     public BinaryPostgreSqlTimeSeriesRepository<string> Binaries { get; }
     public DoublePostgreSqlTimeSeriesForecastDataRepository DoubleForecasts { get; }
     public BinaryPostgreSqlTimeSeriesForecastDataRepository<string> BinaryForecasts { get; }
-    public DbContextOptions ContextOptions { get; }
+    public DbContextOptions<PostgreSqlTimeSeriesContext> ContextOptions { get; }
     public PostgreSqlDataSamplesCommentRepository Comments { get; }
 
     /// <summary>

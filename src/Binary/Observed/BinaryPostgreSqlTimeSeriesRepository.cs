@@ -574,9 +574,9 @@ public class BinaryPostgreSqlTimeSeriesRepository<TValue> : ITimeSeriesRepositor
         var queryParameters = new
         {
             instanceId = timeSeriesToDelete.InstanceId,
-            start = timeSeriesToDelete.Criteria.IntervalTime.Start ?? DateTime.MinValue,
-            end = timeSeriesToDelete.Criteria.IntervalTime.End,
-            blocksize = this.repositoryOptions.Value.BlockSizeDataSamplesDeletion
+            queryStartTime = timeSeriesToDelete.Criteria.IntervalTime.Start ?? DateTime.MinValue,
+            queryEndTime = timeSeriesToDelete.Criteria.IntervalTime.End,
+            blockSizeDataSamplesDeletion = this.repositoryOptions.Value.BlockSizeDataSamplesDeletion
         };
         await using NpgsqlConnection connection = await this.dataSource.OpenConnectionAsync(cancellationToken);
         int deletedDataSamplesCount = 0;

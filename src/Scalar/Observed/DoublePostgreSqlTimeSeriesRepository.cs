@@ -315,8 +315,6 @@ public class DoublePostgreSqlTimeSeriesRepository : ITimeSeriesRepository<double
                     await writer.StartRowAsync(cancellationToken);
                     await writer.WriteAsync(timeSeriesInstance.Id, cancellationToken);
                     await writer.WriteAsync(dataSample.Time, NpgsqlDbType.Timestamp, cancellationToken);
-                    await writer.WriteAsync(dataSample.UpdatedTime, NpgsqlDbType.Timestamp, cancellationToken);
-                    await writer.WriteAsync(dataSample.Status.Priority, NpgsqlDbType.Smallint, cancellationToken);
                     if (!dataSample.IsMissing)
                     {
                         await writer.WriteAsync(dataSample.Value, NpgsqlDbType.Double, cancellationToken);
@@ -328,9 +326,11 @@ public class DoublePostgreSqlTimeSeriesRepository : ITimeSeriesRepository<double
                     // Quality is written as its hash code cast to byte, the same encoding as the
                     // function path, so the two paths store the same value.
                     await writer.WriteAsync((byte)dataSample.Quality.GetHashCode(), NpgsqlDbType.Smallint, cancellationToken);
+                    await writer.WriteAsync(dataSample.Status.Priority, NpgsqlDbType.Smallint, cancellationToken);
+                    await writer.WriteAsync(serializedTag, NpgsqlDbType.Text, cancellationToken);
                     await writer.WriteAsync(dataSample.IsIgnored, NpgsqlDbType.Boolean, cancellationToken);
                     await writer.WriteAsync(dataSample.IsValid, NpgsqlDbType.Boolean, cancellationToken);
-                    await writer.WriteAsync(serializedTag, NpgsqlDbType.Text, cancellationToken);
+                    await writer.WriteAsync(dataSample.UpdatedTime, NpgsqlDbType.Timestamp, cancellationToken);
                     serializedTag = null;
                 }
 
@@ -522,9 +522,9 @@ public class DoublePostgreSqlTimeSeriesRepository : ITimeSeriesRepository<double
         var queryParameters = new
         {
             instanceId = timeSeriesToDelete.InstanceId,
-            startTime = timeSeriesToDelete.Criteria.IntervalTime.Start ?? DateTime.MinValue,
-            endTime = timeSeriesToDelete.Criteria.IntervalTime.End,
-            blockSize = repositoryOptions.Value.BlockSizeDataSamplesDeletion
+            queryStartTime = timeSeriesToDelete.Criteria.IntervalTime.Start ?? DateTime.MinValue,
+            queryEndTime = timeSeriesToDelete.Criteria.IntervalTime.End,
+            blockSizeDataSamplesDeletion = repositoryOptions.Value.BlockSizeDataSamplesDeletion
         };
         await using var connection = await dataSource.OpenConnectionAsync(cancellationToken);
         var deletedDataSamplesCount = 0;

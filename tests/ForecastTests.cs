@@ -88,7 +88,7 @@ public class ForecastTests(DatabaseFixture database)
 
         var forecasts = await host.BinaryForecasts.GetForecastsAsync(container, [series, without], new ForecastIntervalQuery(At(4), At(6)));
 
-        Assert.Equal([At(3), At(5)], forecasts.Single(f => f.TimeSeries == series).Forecasts.Select(f => f.Time));
-        Assert.Empty(forecasts.Single(f => f.TimeSeries == without).Forecasts);
+        Assert.Equal([At(3), At(5)], forecasts.Single(f => series.Equals(f.TimeSeries)).Forecasts.Select(f => f.Time));
+        Assert.Empty(forecasts.Single(f => without.Equals(f.TimeSeries)).Forecasts);
     }
 }

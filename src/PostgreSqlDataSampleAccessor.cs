@@ -221,7 +221,8 @@ public static class PostgreSqlDataSampleAccessor<TValue>
         var dataSampleList = new List<DataSample<TValue>>();
         await using var reader = await command.ExecuteReaderAsync(cancellationToken);
 
-        if (await reader.ReadAsync(cancellationToken))
+        // A forecast with no sample in the interval comes back as one row with NULL sample columns.
+        if (await reader.ReadAsync(cancellationToken) && !reader.IsDBNull(0))
             while (await ReadAndBuildDataSampleAsync(query.DataSamplesQuery, dataSampleList, reader, valueReader, cancellationToken)) ;
 
         // Null rather than an empty forecast when no rows match.

@@ -33,6 +33,7 @@ public class ForecastTests(DatabaseFixture database)
         Assert.Equal(At(6), read.Forecast.Time);
         Assert.Equal([8.0, 9.0], read.DataSamples.Select(sample => sample.Value));
         Assert.Equal(new DataSampleTag("model", "v2"), Assert.Single(read.DataSamples[0].Tags));
+        Assert.Null((await host.DoubleForecasts.GetDataSamplesAsync(container, [series], Query(At(6), At(10), At(12)))).Single().Forecast);
     }
 
     [Fact]

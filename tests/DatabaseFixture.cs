@@ -17,7 +17,17 @@ public sealed class DatabaseFixture
         ConnectionString = Environment.GetEnvironmentVariable("EM2S_TEST_CONNECTION_STRING")
             ?? throw new InvalidOperationException("Set EM2S_TEST_CONNECTION_STRING (see README.md).");
 
-        var builder = new NpgsqlConnectionStringBuilder(ConnectionString);
+        CreateEmptyDatabase(ConnectionString);
+
+        using var context = new PostgreSqlDbContextFactory().CreateDbContext([ConnectionString]);
+        context.Database.Migrate();
+        Provider = new Em2sNpgsqlDataSourceProvider(Options.Create(new TimeSeriesRepositoryOptions { ConnectionString = ConnectionString }));
+    }
+
+    /// <summary>Drops and re-creates the database that the connection string names.</summary>
+    public static void CreateEmptyDatabase(string connectionString)
+    {
+        var builder = new NpgsqlConnectionStringBuilder(connectionString);
         var database = builder.Database!;
         builder.Database = "postgres";
         builder.SearchPath = null;
@@ -29,10 +39,6 @@ public sealed class DatabaseFixture
             using var create = new NpgsqlCommand($"CREATE DATABASE \"{database}\"", connection);
             create.ExecuteNonQuery();
         }
-
-        using var context = new PostgreSqlDbContextFactory().CreateDbContext([ConnectionString]);
-        context.Database.Migrate();
-        Provider = new Em2sNpgsqlDataSourceProvider(Options.Create(new TimeSeriesRepositoryOptions { ConnectionString = ConnectionString }));
     }
 
     public string ConnectionString { get; }

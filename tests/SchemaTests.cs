@@ -1,4 +1,8 @@
 using Dapper;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
+using Npgsql;
 
 namespace Lordetro.Em2s.TimeSeries.PostgreSql.Tests;
 
@@ -21,5 +25,24 @@ public class SchemaTests(DatabaseFixture database)
             "add_data_sample_binary", "delete_data_sample_records_binary",
             "add_forecast_data_sample_double", "add_forecast_data_sample_binary",
         }, routines);
+    }
+
+    [Fact]
+    public async Task TheMigrationsRevertToAnEmptyDatabaseAndApplyAgain()
+    {
+        var connectionString = new NpgsqlConnectionStringBuilder(database.ConnectionString) { Database = "em2s_tests_revert" }.ConnectionString;
+        DatabaseFixture.CreateEmptyDatabase(connectionString);
+        await using var context = new PostgreSqlDbContextFactory().CreateDbContext([connectionString]);
+        context.Database.Migrate();
+
+        await context.GetService<IMigrator>().MigrateAsync("0");
+
+        await using (var connection = new NpgsqlConnection(connectionString))
+        {
+            Assert.Equal(["__EFMigrationsHistory"], await connection.QueryAsync<string>("SELECT table_name FROM information_schema.tables WHERE table_schema IN ('public', 'em2s')"));
+            Assert.Equal(0, await connection.ExecuteScalarAsync<int>("SELECT count(*) FROM pg_namespace WHERE nspname = 'em2s'"));
+        }
+        context.Database.Migrate();
+        Assert.Empty(context.Database.GetPendingMigrations());
     }
 }

@@ -172,8 +172,9 @@ namespace Lordetro.Em2s.TimeSeries.PostgreSql.Migrations
 
         /// <summary>
         /// Moves each table from "em2s" back into "public", using the same one-rename-per-table
-        /// pattern as Up. Only the tables are handled here. Indexes, constraints and owned
-        /// sequences follow each table back, just as they did on the way in.
+        /// pattern as Up, then drops "em2s" with the functions, procedures and trigger functions
+        /// that Up installed there (and so the triggers that run them). Indexes, constraints and
+        /// owned sequences follow each table back, just as they did on the way in.
         /// </summary>
         protected override void Down(MigrationBuilder migrationBuilder)
         {
@@ -292,6 +293,10 @@ namespace Lordetro.Em2s.TimeSeries.PostgreSql.Migrations
                 schema: "em2s",
                 newName: "DataSampleHistorizationOption",
                 newSchema: "public");
+
+            // The routines take the tables' row types, so the tables cannot be dropped while they
+            // exist; only the tables' own objects have left "em2s" by now.
+            migrationBuilder.Sql("DROP SCHEMA em2s CASCADE;");
         }
 
         /// <summary>

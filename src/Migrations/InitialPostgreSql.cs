@@ -13,77 +13,6 @@ namespace Lordetro.Em2s.TimeSeries.PostgreSql.Migrations
             // Down undoes the initial schema, so rolling back this migration deletes every stored
             // sample, history row, status record and comment. Nothing is kept or moved elsewhere
             // first.
-            migrationBuilder.DropTable(
-                name: "TimeSeriesDataSampleBinary");
-
-            migrationBuilder.DropTable(
-                name: "TimeSeriesDataSampleDouble");
-
-            migrationBuilder.DropTable(
-                name: "TimeSeriesDataSampleHistoryBinary");
-
-            migrationBuilder.DropTable(
-                name: "TimeSeriesDataSampleHistoryDouble");
-
-            migrationBuilder.DropTable(
-                name: "TimeSeriesDataSampleStatusRecordBinary");
-
-            migrationBuilder.DropTable(
-                name: "TimeSeriesDataSampleStatusRecordDouble");
-
-            migrationBuilder.DropTable(
-                name: "TimeSeriesForecastDataSampleBinary");
-
-            migrationBuilder.DropTable(
-                name: "TimeSeriesForecastDataSampleDouble");
-
-            migrationBuilder.DropTable(
-                name: "TimeSeriesForecastDataSampleHistoryBinary");
-
-            migrationBuilder.DropTable(
-                name: "TimeSeriesForecastDataSampleHistoryDouble");
-
-            migrationBuilder.DropTable(
-                name: "TimeSeriesForecastDataSampleStatusRecordBinary");
-
-            migrationBuilder.DropTable(
-                name: "TimeSeriesForecastDataSampleStatusRecordDouble");
-
-            // The instance-level comment table goes before DataSampleComment and
-            // TimeSeriesInstance, which are dropped further down. If a foreign key links them,
-            // dropping the referenced tables first would be refused by PostgreSQL.
-            migrationBuilder.DropTable(
-                name: "TimeSeriesInstanceDataSampleComment");
-
-            // Forecast header tables are dropped only after their forecast sample, history and
-            // status-record tables. Moving these two lines higher would put a parent table ahead
-            // of its child tables.
-            migrationBuilder.DropTable(
-                name: "TimeSeriesForecastBinary");
-
-            migrationBuilder.DropTable(
-                name: "TimeSeriesForecastDouble");
-
-            // The shared comment table is dropped only once the instance-level comment table above
-            // is gone.
-            migrationBuilder.DropTable(
-                name: "DataSampleComment");
-
-            // TimeSeriesInstance is dropped after every per-instance sample, forecast and comment
-            // table above.
-            migrationBuilder.DropTable(
-                name: "TimeSeriesInstance");
-
-            // TimeSeriesDataContainer is dropped after TimeSeriesInstance. Keep this order when
-            // tables are added to the schema.
-            migrationBuilder.DropTable(
-                name: "TimeSeriesDataContainer");
-
-            // The historization option table is dropped last among the tables. New tables that
-            // refer to it should be dropped above this line.
-            migrationBuilder.DropTable(
-                name: "DataSampleHistorizationOption");
-
             migrationBuilder.DropCheckConstraint(
                 name: "CK_TimeSeriesDataSampleStatusRecordBinary_Quality",
                 table: "TimeSeriesDataSampleStatusRecordBinary");
@@ -187,6 +116,77 @@ namespace Lordetro.Em2s.TimeSeries.PostgreSql.Migrations
             migrationBuilder.DropCheckConstraint(
                 name: "CK_TimeSeriesForecastDataSampleHistoryDouble_ChangeType",
                 table: "TimeSeriesForecastDataSampleHistoryDouble");
+
+            migrationBuilder.DropTable(
+                name: "TimeSeriesDataSampleBinary");
+
+            migrationBuilder.DropTable(
+                name: "TimeSeriesDataSampleDouble");
+
+            migrationBuilder.DropTable(
+                name: "TimeSeriesDataSampleHistoryBinary");
+
+            migrationBuilder.DropTable(
+                name: "TimeSeriesDataSampleHistoryDouble");
+
+            migrationBuilder.DropTable(
+                name: "TimeSeriesDataSampleStatusRecordBinary");
+
+            migrationBuilder.DropTable(
+                name: "TimeSeriesDataSampleStatusRecordDouble");
+
+            migrationBuilder.DropTable(
+                name: "TimeSeriesForecastDataSampleBinary");
+
+            migrationBuilder.DropTable(
+                name: "TimeSeriesForecastDataSampleDouble");
+
+            migrationBuilder.DropTable(
+                name: "TimeSeriesForecastDataSampleHistoryBinary");
+
+            migrationBuilder.DropTable(
+                name: "TimeSeriesForecastDataSampleHistoryDouble");
+
+            migrationBuilder.DropTable(
+                name: "TimeSeriesForecastDataSampleStatusRecordBinary");
+
+            migrationBuilder.DropTable(
+                name: "TimeSeriesForecastDataSampleStatusRecordDouble");
+
+            // The instance-level comment table goes before DataSampleComment and
+            // TimeSeriesInstance, which are dropped further down. If a foreign key links them,
+            // dropping the referenced tables first would be refused by PostgreSQL.
+            migrationBuilder.DropTable(
+                name: "TimeSeriesInstanceDataSampleComment");
+
+            // Forecast header tables are dropped only after their forecast sample, history and
+            // status-record tables. Moving these two lines higher would put a parent table ahead
+            // of its child tables.
+            migrationBuilder.DropTable(
+                name: "TimeSeriesForecastBinary");
+
+            migrationBuilder.DropTable(
+                name: "TimeSeriesForecastDouble");
+
+            // The shared comment table is dropped only once the instance-level comment table above
+            // is gone.
+            migrationBuilder.DropTable(
+                name: "DataSampleComment");
+
+            // TimeSeriesInstance is dropped after every per-instance sample, forecast and comment
+            // table above.
+            migrationBuilder.DropTable(
+                name: "TimeSeriesInstance");
+
+            // TimeSeriesDataContainer is dropped after TimeSeriesInstance. Keep this order when
+            // tables are added to the schema.
+            migrationBuilder.DropTable(
+                name: "TimeSeriesDataContainer");
+
+            // The historization option table is dropped last among the tables. New tables that
+            // refer to it should be dropped above this line.
+            migrationBuilder.DropTable(
+                name: "DataSampleHistorizationOption");
         }
     }
 }

@@ -17,7 +17,13 @@ public abstract class DataSampleBasePersistenceDto<T>
     public DateTime Inserted_Time { get; set; }
     public DateTime Updated_Time { get; set; }
     public int Status { get; set; }
-    public T? Value { get; set; }
+    /// <summary>
+    /// Dapper sets no property for a NULL column, so <see cref="HasValue"/> tells a stored zero or
+    /// false from a missing value.
+    /// </summary>
+    public T? Value { get => value; set { this.value = value; HasValue = true; } }
+    internal bool HasValue { get; private set; }
+    private T? value;
     public byte Quality { get; set; }
     public bool Is_Ignored { get; set; }
     public bool Is_Valid { get; set; }
@@ -61,9 +67,8 @@ public abstract class DataSampleBasePersistenceDto<T>
 
     private DataSampleBuilder<T> DataSampleConverter(bool includeTags)
     {
-        // A value equal to default(T) is stored as a missing sample, so for value types a real
-        // zero or false also comes back as missing rather than as a value.
-        var sampleBuilder = EqualityComparer<T>.Default.Equals(Value, default)
+        // Only a NULL value is a missing sample; a real zero or false comes back as a value.
+        var sampleBuilder = !HasValue
             ? DataSample<T>.CreateMissing(Time, Updated_Time)
             : DataSample.Create<T>(Time, Value);
 

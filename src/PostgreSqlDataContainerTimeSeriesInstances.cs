@@ -46,14 +46,22 @@ public sealed class PostgreSqlDataContainerTimeSeriesInstances : IDataContainerT
     }
 
     /// <inheritdoc/>
-    public Task<TimeSeriesInstance?> GetAsync(Guid timeSeriesId, CancellationToken cancellationToken)
+    public async Task<TimeSeriesInstance?> GetAsync(Guid timeSeriesId, CancellationToken cancellationToken)
     {
         ValidationHelper.IsValidId(timeSeriesId, nameof(timeSeriesId));
 
         // The cancellation token from the first caller is captured for the shared creation task. A
-        // faulted or canceled task stays cached for that id, and later callers get the same
-        // result.
-        return timeSeriesInstances.GetOrAdd(timeSeriesId, (id) => new Lazy<Task<TimeSeriesInstance>>(() => CreateAsync(id, cancellationToken))).Value!;
+        // faulted or canceled task is removed from the cache, so a later caller creates it again.
+        var instance = timeSeriesInstances.GetOrAdd(timeSeriesId, (id) => new Lazy<Task<TimeSeriesInstance>>(() => CreateAsync(id, cancellationToken)));
+        try
+        {
+            return await instance.Value;
+        }
+        catch
+        {
+            timeSeriesInstances.TryRemove(new KeyValuePair<Guid, Lazy<Task<TimeSeriesInstance>>>(timeSeriesId, instance));
+            throw;
+        }
     }
 
     /// <summary>

@@ -36,9 +36,9 @@ public static class PostgreSqlInstanceQueryBuilder
     {
         StringBuilder sqlBuilder = new StringBuilder();
 
-        sqlBuilder.Append(BaseSelectClause);
-        // Without a table name there is no join, and the MIN/MAX over ttj.time would point at a
-        // missing alias.
+        // Without a table name there is no join, so the first and last sample times are null
+        // instead of the MIN/MAX over the missing ttj alias.
+        sqlBuilder.Append(string.IsNullOrEmpty(tableToJoin) ? BaseSelectClause.Replace("ttj.time", "NULL::timestamp") : BaseSelectClause);
         sqlBuilder.Append(LeftJoinClause(tableToJoin));
         sqlBuilder.Append(WhereClause(instanceIds));
         sqlBuilder.Append(GroupByClause);

@@ -68,7 +68,7 @@ namespace Lordetro.Em2s.TimeSeries.PostgreSql
 
         const string WhereClauseInterval = "AND {0}.time BETWEEN @queryStartTime AND @queryEndTime";
 
-        const string IsIgnoredClause = "AND {0}.is_ignored = @isIgnored";
+        const string IsIgnoredClause = "AND COALESCE({0}.is_ignored, false) = @isIgnored";
 
         const string IsValidClause = "AND {0}.is_valid = @isValid";
 
@@ -232,7 +232,7 @@ namespace Lordetro.Em2s.TimeSeries.PostgreSql
                 first_forecast
             WHERE
                 rn = 1
-            UNION ALL
+            UNION
             SELECT
                 "time",
                 instance_id

@@ -50,7 +50,8 @@ public class PostgreSqlTimeSeriesDataContainerRepository : ITimeSeriesDataContai
     }
 
     /// <summary>
-    /// Returns the container's database id; only a new container leads to an insert.
+    /// Returns the container's database id; only a new container leads to an insert, an existing
+    /// one has its name updated.
     /// </summary>
     public async Task<int> SaveAsync(
         ITimeSeriesDataContainerInfo dataContainer,
@@ -77,12 +78,12 @@ public class PostgreSqlTimeSeriesDataContainerRepository : ITimeSeriesDataContai
         else // Existing container
         {
             parameters.Add("dbContainerId", dataContainer.Id);
-            string existingSql = @"SELECT * FROM em2s.""TimeSeriesDataContainer"" WHERE id = @dbContainerId ORDER BY id;";
+            parameters.Add("dbContainerName", dataContainer.Name);
+            string existingSql = @"UPDATE em2s.""TimeSeriesDataContainer"" SET name = @dbContainerName WHERE id = @dbContainerId RETURNING *;";
             // If no row has this id, the result is null and the following assignment throws.
             dbContainer = await connection.QuerySingleOrDefaultAsync<PostgreSqlTimeSeriesDataContainer>(existingSql, parameters);
 
-            // The name is changed on the loaded object only; this branch issues no UPDATE
-            // statement.
+            // The UPDATE above has stored the name; the returned object takes it too.
             dbContainer.Name = dataContainer.Name;
         }
         

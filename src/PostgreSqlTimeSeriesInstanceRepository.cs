@@ -68,8 +68,13 @@ public class PostgreSqlTimeSeriesInstanceRepository : ITimeSeriesInstanceReposit
         ValidationHelper.IsNotNull(dataContainer, nameof(dataContainer));
         ValidationHelper.IsNotNull(instances, nameof(instances));
 
-        // The id list is non-empty only when instances are passed, so an empty sequence refreshes
-        // from every instance of the container.
+        // An empty id list would read every instance of the container, so an empty sequence has
+        // nothing to refresh.
+        if (!instances.Any())
+        {
+            return;
+        }
+
         IDictionary<System.Guid, TimeSeriesInstance> instancesInfo = await QueryTimeSeriesInstancesAsync(
             dataContainer, instances.Select(instance => instance.Id).ToArray(), tableToJoin, cancellationToken);
 

@@ -44,6 +44,8 @@ public class CommentTests(DatabaseFixture database)
         var all = await host.Comments.FindAsync(container, series, Between(null, null));
 
         Assert.Equal("late", Assert.Single(Assert.Single(within).Comments).Message);
+        Assert.Equal("late", Assert.Single(Assert.Single(await host.Comments.FindAsync(container, series, Between(At(4), null))).Comments).Message);
+        Assert.Equal("early", Assert.Single(Assert.Single(await host.Comments.FindAsync(container, series, Between(null, At(2)))).Comments).Message);
         Assert.Equal(["early", "late"], all.OrderBy(time => time.Time).Select(time => Assert.Single(time.Comments).Message));
     }
 

@@ -1,4 +1,5 @@
 using Lordetro.Em2s.TimeSeries.PostgreSql.Models;
+using Microsoft.Extensions.Options;
 using RallavikSystems.Em2s.TimeSeries;
 using RallavikSystems.Em2s.TimeSeries.Instances;
 using static Lordetro.Em2s.TimeSeries.PostgreSql.Tests.Host;
@@ -13,7 +14,7 @@ public class ContainerAndInstanceTests(DatabaseFixture database)
     private sealed record Properties(DateTime? LastComputeTime, DateTime? LockTime) : ITimeSeriesPersistableProperties;
 
     [Fact]
-    public async Task SaveAsyncInsertsOnlyANewContainerAndFindAsyncFindsItByNameOrAmongAll()
+    public async Task SaveAsyncInsertsANewContainerRenamesAStoredOneAndFindAsyncFindsItByNameOrAmongAll()
     {
         var host = new Host(database);
         var name = "container " + Guid.NewGuid();
@@ -27,6 +28,9 @@ public class ContainerAndInstanceTests(DatabaseFixture database)
         var all = await host.ContainerRepository.FindAsync(new TimeSeriesDataContainerCriteria());
         Assert.Contains(all, container => container.Id == id);
         Assert.Empty(await host.ContainerRepository.FindAsync(new TimeSeriesDataContainerCriteria { Name = "" }));
+        var renamed = "renamed " + Guid.NewGuid();
+        Assert.Equal(id, await host.ContainerRepository.SaveAsync(new PostgreSqlTimeSeriesDataContainer { Id = id, Name = renamed }));
+        Assert.Equal(id, Assert.Single(await host.ContainerRepository.FindAsync(new TimeSeriesDataContainerCriteria { Name = renamed })).Id);
     }
 
     [Fact]
@@ -38,6 +42,12 @@ public class ContainerAndInstanceTests(DatabaseFixture database)
 
         var created = await host.Instances.GetAsync(container, series.Id, DoubleTable, default);
         Assert.Same(created, await host.Instances.GetAsync(container, series.Id, DoubleTable, default));
+        var unpooled = new PostgreSqlTimeSeriesInstanceRepository(new Em2sNpgsqlDataSourceProvider(
+            Options.Create(new TimeSeriesRepositoryOptions { ConnectionString = database.ConnectionString + ";Pooling=false" })));
+        await unpooled.GetAsync(container, series.Id, DoubleTable, default);
+        var later = Series<double>.New();
+        await Assert.ThrowsAnyAsync<OperationCanceledException>(() => unpooled.GetAsync(container, later.Id, DoubleTable, new CancellationToken(true)));
+        Assert.NotNull(await unpooled.GetAsync(container, later.Id, DoubleTable, default));
         Assert.Null(created.FirstDataSampleTime);
 
         await host.Doubles.SaveDataSamplesAsync(container,
@@ -66,6 +76,7 @@ public class ContainerAndInstanceTests(DatabaseFixture database)
         Assert.Equal(instance.Id, Assert.Single(queried).Value.Id);
         Assert.Equal(2, (await host.Instances.QueryTimeSeriesInstancesAsync(container, [], DoubleTable, default)).Count);
 
+        await host.Instances.RefreshAsync(container, [], DoubleTable, default);
         await host.Instances.RefreshAsync(container, [instance], DoubleTable, default);
         Assert.Equal((At(10), At(10)), (instance.FirstDataSampleTime, instance.LastDataSampleTime));
         Assert.Null(otherInstance.FirstDataSampleTime);

@@ -1,3 +1,4 @@
+using Dapper;
 using Lordetro.Em2s.TimeSeries.PostgreSql.Models;
 using RallavikSystems.Em2s.TimeSeries;
 using static Lordetro.Em2s.TimeSeries.PostgreSql.Tests.Host;
@@ -41,6 +42,9 @@ public class DoubleSampleTests(DatabaseFixture database)
 
         await host.Doubles.SaveDataSamplesAsync(container, [new TimeSeriesDataSamples<double>(series, [Sample(At(8), 1, DataSampleStatus.Measured, At(9))])]);
         Assert.Equal((At(8), At(11)), (properties.FirstDataSampleTime, properties.LastDataSampleTime));
+
+        var zero = (await host.Doubles.SaveDataSamplesAsync(container, [new TimeSeriesDataSamples<double>(series, [Sample(At(12), 0, DataSampleStatus.Measured, At(9))])])).TimeSeries[0].DataSamples[0].Saved;
+        Assert.False(zero.IsMissing || zero.RecordByStatus[DataSampleStatus.Measured].IsMissing);
     }
 
     [Theory]
@@ -101,6 +105,12 @@ public class DoubleSampleTests(DatabaseFixture database)
             (await ReadAsync(host, container, series, query)).Select(sample => sample.Time);
 
         Assert.Equal([At(1)], await TimesAsync(new IntervalTimeSeriesQuery(At(0), At(23)) { IsIgnored = true }));
+        await using (var connection = await database.Provider.GetDataSource().OpenConnectionAsync())
+        {
+            var instanceId = (await host.Instances.GetAsync(container, series.Id, "TimeSeriesDataSampleDouble", default)).Id;
+            await connection.ExecuteAsync("UPDATE em2s.\"TimeSeriesDataSampleDouble\" SET is_ignored = NULL WHERE instance_id = @instanceId AND time = @time", new { instanceId, time = At(4) });
+        }
+        Assert.Equal([At(2), At(3), At(4)], await TimesAsync(new IntervalTimeSeriesQuery(At(0), At(23)) { IsIgnored = false }));
         Assert.Equal([At(2)], await TimesAsync(new IntervalTimeSeriesQuery(At(0), At(23)) { IsValid = false }));
         Assert.Equal([At(3)], await TimesAsync(new IntervalTimeSeriesQuery(At(0), At(23)) { IsMissing = true }));
         Assert.Equal([At(1), At(2), At(4)], await TimesAsync(new IntervalTimeSeriesQuery(At(0), At(23)) { IsMissing = false }));

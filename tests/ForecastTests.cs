@@ -91,5 +91,6 @@ public class ForecastTests(DatabaseFixture database)
 
         Assert.Equal([At(3), At(5)], forecasts.Single(f => series.Equals(f.TimeSeries)).Forecasts.Select(f => f.Time));
         Assert.Empty(forecasts.Single(f => without.Equals(f.TimeSeries)).Forecasts);
+        Assert.Equal([At(3), At(5)], Assert.Single(await host.BinaryForecasts.GetForecastsAsync(container, [series], new ForecastIntervalQuery(At(3), At(6)))).Forecasts.Select(f => f.Time));
     }
 }

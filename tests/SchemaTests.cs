@@ -1,6 +1,7 @@
 using Dapper;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Metadata;
 using Microsoft.EntityFrameworkCore.Migrations;
 using Npgsql;
 
@@ -25,6 +26,12 @@ public class SchemaTests(DatabaseFixture database)
             "add_data_sample_binary", "delete_data_sample_records_binary",
             "add_forecast_data_sample_double", "add_forecast_data_sample_binary",
         }, routines);
+
+        await using var context = new PostgreSqlDbContextFactory().CreateDbContext([database.ConnectionString]);
+        var migrations = context.GetService<IMigrationsAssembly>();
+        IRelationalModel Finalized(IModel model) => context.GetService<IModelRuntimeInitializer>().Initialize(((IMutableModel)model).FinalizeModel(), designTime: true).GetRelationalModel();
+        var last = migrations.CreateMigration(migrations.Migrations.Last().Value, context.Database.ProviderName!);
+        Assert.False(context.GetService<IMigrationsModelDiffer>().HasDifferences(Finalized(last.TargetModel!), Finalized(migrations.ModelSnapshot!.Model)));
     }
 
     [Fact]

@@ -138,12 +138,12 @@ public class PostgreSqlDataSamplesCommentRepository : IDataSamplesCommentReposit
         await using PostgreSqlTimeSeriesContext context = new(dbContextOptions);
         RallavikSystems.Em2s.TimeSeries.Instances.TimeSeriesInstance timeSeriesInstance = await instanceRepository.GetAsync(dataContainer, timeSeries.Id, TimeSeriesDataSampleDouble, cancellationToken);
         // An Id in the criteria selects by comment alone and ignores the interval; without an Id,
-        // a sample matches when its time lies inside the interval, bounds included, or every
-        // sample of the instance matches when both bounds are null.
+        // a sample matches when its time lies inside the interval, bounds included, where a null
+        // bound leaves that side open, so every sample of the instance matches when both are null.
         List<PostgreSqlTimeSeriesInstanceDataSampleComment> tsiComments = await context.TimeSeriesInstanceDataSampleComments.Include(c => c.Comment)
             .Where(c => c.InstanceId == timeSeriesInstance.Id &&
                         ((criteria.Id != null && criteria.Id == c.CommentId) ||
-                         (criteria.Id == null && criteria.IntervalTime.Start <= c.Time && criteria.IntervalTime.End >= c.Time) ||
+                         (criteria.Id == null && (criteria.IntervalTime.Start == null || criteria.IntervalTime.Start <= c.Time) && (criteria.IntervalTime.End == null || criteria.IntervalTime.End >= c.Time)) ||
                          (criteria.Id == null && criteria.IntervalTime.Start == null && criteria.IntervalTime.End == null)))
             .ToListAsync(cancellationToken);
         Dictionary<int, IDataSamplesCommentPersistence> comments = [];

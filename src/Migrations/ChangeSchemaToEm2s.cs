@@ -399,7 +399,7 @@ namespace Lordetro.Em2s.TimeSeries.PostgreSql.Migrations
                     b.HasKey("Id")
                         .HasName("pk_data_sample_historization_option");
 
-                    b.ToTable("DataSampleHistorizationOption", (string)null);
+                    b.ToTable("DataSampleHistorizationOption", "em2s");
                 });
 
             modelBuilder.Entity("Lordetro.Em2s.TimeSeries.PostgreSql.Models.PostgreSqlTimeSeriesDataContainer", b =>

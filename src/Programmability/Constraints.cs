@@ -17,6 +17,7 @@ public class Constraints
                 "TimeSeriesForecastDataSampleBinary",
                 "TimeSeriesForecastDataSampleDouble",
                 "TimeSeriesDataSampleDouble",
+                "TimeSeriesDataSampleBinary",
                 "TimeSeriesDataSampleHistoryBinary",
                 "TimeSeriesDataSampleHistoryDouble",
                 "TimeSeriesForecastDataSampleHistoryBinary",

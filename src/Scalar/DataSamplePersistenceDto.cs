@@ -72,9 +72,8 @@ namespace Lordetro.Em2s.TimeSeries.PostgreSql.Scalar
             var specifyKind = DateTime.SpecifyKind(statusRecordPersistenceDto.Status_Record_Updated_Time.Value,
                 DateTimeKind.Utc);
             DataSampleRecordBuilder<T> dataSampleStatusRecordBuilder;
-            // A value equal to default(T) is stored as missing, so a real 0.0 for a double comes
-            // back as a missing record rather than a zero.
-            if (EqualityComparer<T>.Default.Equals(statusRecordPersistenceDto.Status_Record_Value, default))
+            // Only a NULL value is a missing record; a real 0.0 for a double comes back as a zero.
+            if (!statusRecordPersistenceDto.HasStatusRecordValue)
             {
                 dataSampleStatusRecordBuilder = dataSampleBuilder.RecordByStatus
                     .SetMissing(DataSampleStatus.FromPriority((byte) statusRecordPersistenceDto.Status_Record_Status));

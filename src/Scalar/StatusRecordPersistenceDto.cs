@@ -17,9 +17,12 @@ namespace Lordetro.Em2s.TimeSeries.PostgreSql.Scalar
         public bool Status_Record_Is_Ignored { get; set; }
         
         /// <summary>
-        /// The default of T marks a missing value when converted.
+        /// Dapper sets no property for a NULL column, so only an unset value marks a missing value
+        /// when converted.
         /// </summary>
-        public T? Status_Record_Value { get; set; }
+        public T? Status_Record_Value { get => value; set { this.value = value; HasStatusRecordValue = true; } }
+        internal bool HasStatusRecordValue { get; private set; }
+        private T? value;
 
         /// <summary>
         /// Holds a status priority; conversion narrows it to a byte.

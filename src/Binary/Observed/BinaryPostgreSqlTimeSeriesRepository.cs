@@ -416,6 +416,11 @@ public class BinaryPostgreSqlTimeSeriesRepository<TValue> : ITimeSeriesRepositor
                         .WithValidity(result.Is_Valid)
                         .WithQuality((DataSampleQuality)Enum.ToObject(typeof(DataSampleQuality), result.Quality));
 
+                    foreach (var statusRecordPersistenceDto in result.StatusRecordPersistenceDtos)
+                    {
+                        this.AddStatusRecord(statusRecordPersistenceDto, dataSampleSaved);
+                    }
+
                     AddTags(result, dataSampleSaved);
 
                     dataSamplesSaved.Add(dataSampleSaved);

@@ -3,6 +3,7 @@ using System.Text.Json;
 using Npgsql;
 using RallavikSystems.Em2s.TimeSeries;
 using RallavikSystems.Em2s.TimeSeries.ForecastData;
+using RallavikSystems.Em2s.TimeSeries.Instances;
 using Lordetro.Em2s.TimeSeries.PostgreSql.Scalar.Observed;
 
 namespace Lordetro.Em2s.TimeSeries.PostgreSql;
@@ -15,7 +16,7 @@ public static class PostgreSqlDataSampleAccessor<TValue>
 {
     private static async Task<List<DataSample<TValue>>> GetDataSamplesInternalAsync(
         TimeSeriesQueryBase query,
-        RallavikSystems.Em2s.TimeSeries.Instances.TimeSeriesInstance instance,
+        TimeSeriesInstance instance,
         NpgsqlCommand command,
         IValueReader<TValue> valueReader,
         CancellationToken cancellationToken)
@@ -170,7 +171,7 @@ public static class PostgreSqlDataSampleAccessor<TValue>
     public static async Task<IEnumerable<DataSample<TValue>>> GetDataSamplesForInstantAsync(
         NpgsqlConnection connection,
         InstantTimeSeriesQuery query,
-        RallavikSystems.Em2s.TimeSeries.Instances.TimeSeriesInstance instance,
+        TimeSeriesInstance instance,
         string commandText,
         IValueReader<TValue> valueReader,
         CancellationToken cancellationToken)
@@ -186,7 +187,7 @@ public static class PostgreSqlDataSampleAccessor<TValue>
     public static async Task<IEnumerable<DataSample<TValue>>> GetDataSamplesWithInIntervalAsync(
         NpgsqlConnection connection,
         IntervalTimeSeriesQuery query,
-        RallavikSystems.Em2s.TimeSeries.Instances.TimeSeriesInstance instance,
+        TimeSeriesInstance instance,
         string commandText,
         IValueReader<TValue> valueReader,
         CancellationToken cancellationToken)
@@ -202,7 +203,7 @@ public static class PostgreSqlDataSampleAccessor<TValue>
     public static async Task<ForecastDataSamples<TValue>?> GetForecastDataSamplesAsync(
         NpgsqlConnection connection,
         TimeSeriesForecastDataIntervalQuery query,
-        RallavikSystems.Em2s.TimeSeries.Instances.TimeSeriesInstance instance,
+        TimeSeriesInstance instance,
         string commandText,
         IValueReader<TValue> valueReader,
         CancellationToken cancellationToken)
@@ -258,7 +259,7 @@ public static class PostgreSqlDataSampleAccessor<TValue>
     private static void AddCommonParameters(
         TimeSeriesQueryBase query, 
         NpgsqlCommand command,
-        RallavikSystems.Em2s.TimeSeries.Instances.TimeSeriesInstance instance)
+        TimeSeriesInstance instance)
     {
         command.Parameters.AddWithValue("instanceId", instance.Id);
 
@@ -288,7 +289,7 @@ public static class PostgreSqlDataSampleAccessor<TValue>
     private static void AddCommonHistoryParameters(
         TimeSeriesQueryBase query, 
         NpgsqlCommand command, 
-        RallavikSystems.Em2s.TimeSeries.Instances.TimeSeriesInstance instance)
+        TimeSeriesInstance instance)
     {
         // Callers reach this only when SnapshotTime has a value.
         command.Parameters.AddWithValue("snapshotTime", query.SnapshotTime!.Value);

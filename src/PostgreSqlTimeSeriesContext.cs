@@ -16,7 +16,7 @@ public class PostgreSqlTimeSeriesContext : DbContext
     /// Read-only and built from Set&lt;T&gt;(), so no setter is needed; every access returns the
     /// context's set for this entity.
     /// </summary>
-    public virtual Microsoft.EntityFrameworkCore.DbSet<Lordetro.Em2s.TimeSeries.PostgreSql.Models.PostgreSqlTimeSeriesDataContainer> TimeSeriesDataContainers => Set<PostgreSqlTimeSeriesDataContainer>();
+    public virtual DbSet<PostgreSqlTimeSeriesDataContainer> TimeSeriesDataContainers => Set<PostgreSqlTimeSeriesDataContainer>();
     public virtual DbSet<PostgreSqlTimeSeriesDataSampleBinary> TimeSeriesDataSampleBinaries { get; set; }
 
     public virtual DbSet<PostgreSqlTimeSeriesDataSampleDouble> TimeSeriesDataSampleDoubles { get; set; }

@@ -33,7 +33,7 @@ public class PostgreSqlTimeSeriesInstanceRepository : ITimeSeriesInstanceReposit
     
     public async Task<TimeSeriesInstance> GetAsync(
         TimeSeriesDataContainer dataContainer,
-        System.Guid timeSeriesId,
+        Guid timeSeriesId,
         string tableToJoin,
         CancellationToken cancellationToken)
     {
@@ -75,10 +75,10 @@ public class PostgreSqlTimeSeriesInstanceRepository : ITimeSeriesInstanceReposit
             return;
         }
 
-        IDictionary<System.Guid, TimeSeriesInstance> instancesInfo = await QueryTimeSeriesInstancesAsync(
+        IDictionary<Guid, TimeSeriesInstance> instancesInfo = await QueryTimeSeriesInstancesAsync(
             dataContainer, instances.Select(instance => instance.Id).ToArray(), tableToJoin, cancellationToken);
 
-        foreach (KeyValuePair<System.Guid, TimeSeriesInstance> instanceInfo in instancesInfo)
+        foreach (KeyValuePair<Guid, TimeSeriesInstance> instanceInfo in instancesInfo)
         {
             // Single throws if a returned row matches no passed instance or more than one.
             TimeSeriesInstance instance = instances.Single(instance => instance.Id == instanceInfo.Value.Id);
@@ -91,9 +91,9 @@ public class PostgreSqlTimeSeriesInstanceRepository : ITimeSeriesInstanceReposit
 
     public async Task RefreshCacheAsync(
         TimeSeriesDataContainer dataContainer,
-        System.Guid timeSeriesId,
-        System.DateTime? firstDataSampleTime,
-        System.DateTime? lastDataSampleTime,
+        Guid timeSeriesId,
+        DateTime? firstDataSampleTime,
+        DateTime? lastDataSampleTime,
         string tableToJoin,
         CancellationToken cancellationToken)
     {
@@ -114,7 +114,7 @@ public class PostgreSqlTimeSeriesInstanceRepository : ITimeSeriesInstanceReposit
         }
     }
 
-    public async Task<IDictionary<System.Guid, TimeSeriesInstance>> QueryTimeSeriesInstancesAsync(
+    public async Task<IDictionary<Guid, TimeSeriesInstance>> QueryTimeSeriesInstancesAsync(
         TimeSeriesDataContainer dataContainer,
         IReadOnlyList<int> instanceIds,
         string tableToJoin,
@@ -124,7 +124,7 @@ public class PostgreSqlTimeSeriesInstanceRepository : ITimeSeriesInstanceReposit
         ValidationHelper.IsNotNull(dataContainer, nameof(dataContainer));
         ValidationHelper.IsNotNull(instanceIds, nameof(instanceIds));
 
-        Dictionary<System.Guid, TimeSeriesInstance> timeSeriesInstances = new Dictionary<System.Guid, TimeSeriesInstance>();
+        Dictionary<Guid, TimeSeriesInstance> timeSeriesInstances = new Dictionary<Guid, TimeSeriesInstance>();
         
         await using NpgsqlConnection connection = await dataSource.OpenConnectionAsync(cancellationToken);
 
@@ -159,7 +159,7 @@ public class PostgreSqlTimeSeriesInstanceRepository : ITimeSeriesInstanceReposit
         ValidationHelper.IsNotNull(dataContainer, nameof(dataContainer));
 
         // Passing no ids loads every instance of the container at once for the cache.
-        IDictionary<System.Guid, TimeSeriesInstance> instances = await QueryTimeSeriesInstancesAsync(dataContainer, NoTimeSeriesInstanceIds, tableToJoin, cancellationToken);
+        IDictionary<Guid, TimeSeriesInstance> instances = await QueryTimeSeriesInstancesAsync(dataContainer, NoTimeSeriesInstanceIds, tableToJoin, cancellationToken);
 
         return new PostgreSqlDataContainerTimeSeriesInstances(instances, dataContainer, dataSource);
     }

@@ -1,4 +1,5 @@
 using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.ChangeTracking;
 using Microsoft.Extensions.Logging;
 using RallavikSystems.Em2s;
 using RallavikSystems.Em2s.TimeSeries;
@@ -60,8 +61,8 @@ public class PostgreSqlDataSamplesCommentRepository : IDataSamplesCommentReposit
             await using PostgreSqlTimeSeriesContext context = new(dbContextOptions);
             // Comments attach to the instance stored under this fixed sample type, so every method
             // looks it up the same way.
-            RallavikSystems.Em2s.TimeSeries.Instances.TimeSeriesInstance timeSeriesInstance = await instanceRepository.GetAsync(dataContainer, timeSeries.Id, TimeSeriesDataSampleDouble, cancellationToken);
-            Microsoft.EntityFrameworkCore.ChangeTracking.EntityEntry<PostgreSqlDataSampleComment> insertedComment = await context.DataSampleComments.AddAsync(new PostgreSqlDataSampleComment
+            TimeSeriesInstance timeSeriesInstance = await instanceRepository.GetAsync(dataContainer, timeSeries.Id, TimeSeriesDataSampleDouble, cancellationToken);
+            EntityEntry<PostgreSqlDataSampleComment> insertedComment = await context.DataSampleComments.AddAsync(new PostgreSqlDataSampleComment
             {
                 Message = commentCreationPersistence.Message,
                 Type = commentCreationPersistence.Type,
@@ -108,7 +109,7 @@ public class PostgreSqlDataSamplesCommentRepository : IDataSamplesCommentReposit
         ValidationHelper.IsNotNull(dataSampleCommentDeletionCriteria, nameof(dataSampleCommentDeletionCriteria));
 
         await using PostgreSqlTimeSeriesContext context = new(dbContextOptions);
-        RallavikSystems.Em2s.TimeSeries.Instances.TimeSeriesInstance timeSeriesInstance = await instanceRepository.GetAsync(dataContainer, timeSeries.Id, TimeSeriesDataSampleDouble, cancellationToken);
+        TimeSeriesInstance timeSeriesInstance = await instanceRepository.GetAsync(dataContainer, timeSeries.Id, TimeSeriesDataSampleDouble, cancellationToken);
         // Link entities are built from the key values alone rather than loaded, so RemoveRange
         // marks them deleted directly; a time with no matching row makes the save fail instead of
         // being skipped.
@@ -136,7 +137,7 @@ public class PostgreSqlDataSamplesCommentRepository : IDataSamplesCommentReposit
         ValidationHelper.IsNotNull(criteria, nameof(criteria));
 
         await using PostgreSqlTimeSeriesContext context = new(dbContextOptions);
-        RallavikSystems.Em2s.TimeSeries.Instances.TimeSeriesInstance timeSeriesInstance = await instanceRepository.GetAsync(dataContainer, timeSeries.Id, TimeSeriesDataSampleDouble, cancellationToken);
+        TimeSeriesInstance timeSeriesInstance = await instanceRepository.GetAsync(dataContainer, timeSeries.Id, TimeSeriesDataSampleDouble, cancellationToken);
         // An Id in the criteria selects by comment alone and ignores the interval; without an Id,
         // a sample matches when its time lies inside the interval, bounds included, where a null
         // bound leaves that side open, so every sample of the instance matches when both are null.

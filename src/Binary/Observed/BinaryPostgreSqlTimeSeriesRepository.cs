@@ -38,7 +38,7 @@ public class BinaryPostgreSqlTimeSeriesRepository<TValue> : ITimeSeriesRepositor
 
     private readonly ITimeSeriesInstanceRepository instanceRepository;
     private readonly IOptions<TimeSeriesRepositoryOptions> repositoryOptions;
-    private readonly Microsoft.Extensions.Logging.ILogger<BinaryPostgreSqlTimeSeriesRepository<TValue>> logger;
+    private readonly ILogger<BinaryPostgreSqlTimeSeriesRepository<TValue>> logger;
     private readonly NpgsqlDataSource dataSource;
     private readonly IHistoryTimeSeriesRepository<TValue> historyTimeSeriesPostgreSqlRepository;
     private readonly IFeatureManager featureManager;
@@ -50,7 +50,7 @@ public class BinaryPostgreSqlTimeSeriesRepository<TValue> : ITimeSeriesRepositor
     /// </summary>
     public BinaryPostgreSqlTimeSeriesRepository(
         ITimeSeriesInstanceRepository instanceRepository, Em2sNpgsqlDataSourceProvider provider, IOptions<TimeSeriesRepositoryOptions> repositoryOptions,
-        Microsoft.Extensions.Logging.ILogger<BinaryPostgreSqlTimeSeriesRepository<TValue>> logger,
+        ILogger<BinaryPostgreSqlTimeSeriesRepository<TValue>> logger,
         IHistoryTimeSeriesRepository<TValue> historyTimeSeriesPostgreSqlRepository, IFeatureManager featureManager,
         IDataSampleValueConverter<TValue> valueConverter, IValueReader<TValue> valueReader)
     {

@@ -170,7 +170,7 @@ public class DoublePostgreSqlTimeSeriesForecastDataRepository : ITimeSeriesForec
         return results;
     }
 
-    public async Task<IReadOnlyList<TimeSeriesForecasts>> GetForecastsAsync(TimeSeriesDataContainer dataContainer, IReadOnlyList<RallavikSystems.Em2s.TimeSeries.ITimeSeries> timeSeries, ForecastIntervalQuery query, CancellationToken cancellationToken = default)
+    public async Task<IReadOnlyList<TimeSeriesForecasts>> GetForecastsAsync(TimeSeriesDataContainer dataContainer, IReadOnlyList<ITimeSeries> timeSeries, ForecastIntervalQuery query, CancellationToken cancellationToken = default)
     {
         ValidationHelper.IsNotNull(dataContainer, nameof(dataContainer));
         ValidationHelper.IsNotNull(timeSeries, nameof(timeSeries));
@@ -190,7 +190,7 @@ public class DoublePostgreSqlTimeSeriesForecastDataRepository : ITimeSeriesForec
 
         await using var connection = await dataSource.OpenConnectionAsync(cancellationToken);
 
-        var parameters = new Dapper.DynamicParameters();
+        var parameters = new DynamicParameters();
         parameters.Add("instanceIds", timeSeriesInstanceIdToTimeSeriesMap.Keys.ToArray());
         parameters.Add("queryStartTime", query.StartTime);
         parameters.Add("queryEndTime", query.EndTime);

@@ -1,3 +1,4 @@
+using RallavikSystems.Em2s;
 using RallavikSystems.Em2s.TimeSeries;
 
 namespace Lordetro.Em2s.TimeSeries.PostgreSql.Scalar.Observed;
@@ -13,8 +14,8 @@ internal sealed class TimeSeriesToDelete
     {
         // The instance id and criteria are checked once here, so both getters can rely on a valid
         // id and a non-null source.
-        RallavikSystems.Em2s.ValidationHelper.IsValidId(instanceId, "instanceId");
-        RallavikSystems.Em2s.ValidationHelper.IsNotNull(timeSeriesCriteria, "timeSeriesCriteria");
+        ValidationHelper.IsValidId(instanceId, "instanceId");
+        ValidationHelper.IsNotNull(timeSeriesCriteria, "timeSeriesCriteria");
 
         InstanceId = instanceId;
         this.timeSeriesCriteria = timeSeriesCriteria;

@@ -77,7 +77,7 @@ public static class PostgreSqlDataSampleAccessor<TValue>
             .WithUpdatedTime(updatedTime);
 
         dataSample
-            .WithQuality((DataSampleQuality)Enum.ToObject(typeof(DataSampleQuality), quality))
+            .WithQuality((DataSampleQuality)quality)
             .WithIgnoredState(isIgnored)
             .WithValidity(isValid);
 
@@ -137,9 +137,7 @@ public static class PostgreSqlDataSampleAccessor<TValue>
             var recordTime = DateTime.SpecifyKind(reader.GetDateTime(ordinalColumn), DateTimeKind.Utc);
             var status = reader.GetByte(ordinalColumn + 1);
 
-            var quality = (DataSampleQuality)Enum.ToObject(
-                typeof(DataSampleQuality),
-                reader.GetByte(ordinalColumn + 3));
+            var quality = (DataSampleQuality)reader.GetByte(ordinalColumn + 3);
 
             var isIgnored = reader.GetBoolean(ordinalColumn + 4);
             var isValid = reader.GetBoolean(ordinalColumn + 5);

@@ -106,11 +106,11 @@ public class PostgreSqlTimeSeriesInstanceRepository : ITimeSeriesInstanceReposit
         // A null time leaves the cached value unchanged; it never clears it.
         if (firstDataSampleTime.HasValue)
         {
-            timeSeriesInstanceToBeUpdated.FirstDataSampleTime = (firstDataSampleTime);
+            timeSeriesInstanceToBeUpdated.FirstDataSampleTime = firstDataSampleTime;
         }
         if (lastDataSampleTime.HasValue)
         {
-            timeSeriesInstanceToBeUpdated.LastDataSampleTime = (lastDataSampleTime);
+            timeSeriesInstanceToBeUpdated.LastDataSampleTime = lastDataSampleTime;
         }
     }
 

@@ -70,7 +70,7 @@ public class PostgreSqlDataSamplesCommentRepository : IDataSamplesCommentReposit
                 UpdatedBy = commentCreationPersistence.UpdatedBy,
                 CreatedDateTime = commentCreationPersistence.CreatedDateTime,
                 UpdatedDateTime = commentCreationPersistence.UpdatedDateTime
-            }, cancellationToken)!;
+            }, cancellationToken);
             // The comment is saved first so the database assigns the id that the link rows below
             // need.
             await context.SaveChangesAsync(cancellationToken);
@@ -83,7 +83,7 @@ public class PostgreSqlDataSamplesCommentRepository : IDataSamplesCommentReposit
             });
             // The comment and its links are saved in two calls, so a failure here leaves a comment
             // row with no linked samples.
-            await context.TimeSeriesInstanceDataSampleComments?.AddRangeAsync(timeSeriesInstanceDataSampleComments, cancellationToken)!;
+            await context.TimeSeriesInstanceDataSampleComments.AddRangeAsync(timeSeriesInstanceDataSampleComments, cancellationToken);
             await context.SaveChangesAsync(cancellationToken);
 
             return insertedComment.Entity.Id;
@@ -121,7 +121,7 @@ public class PostgreSqlDataSamplesCommentRepository : IDataSamplesCommentReposit
         });
         // Only the links are removed; the comment row itself stays even when no link to it
         // remains.
-        context.TimeSeriesInstanceDataSampleComments?.RemoveRange(tsiComments);
+        context.TimeSeriesInstanceDataSampleComments.RemoveRange(tsiComments);
         await context.SaveChangesAsync(cancellationToken);
     }
 

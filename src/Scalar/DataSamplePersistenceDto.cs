@@ -28,7 +28,7 @@ namespace Lordetro.Em2s.TimeSeries.PostgreSql.Scalar
         {
             Time = Inserted_Time;
 
-            return (DataSample<T>) ConvertToDataSample(true, true);
+            return ConvertToDataSample(true, true);
         }
         
         internal override DataSampleBuilder<T> ConvertToDataSample(bool includeTags, bool includeRecordByStatus)
@@ -90,8 +90,7 @@ namespace Lordetro.Em2s.TimeSeries.PostgreSql.Scalar
             dataSampleStatusRecordBuilder.WithValidity(statusRecordPersistenceDto.Status_Record_Is_Valid);
             // Quality is cast to the enum without a range check, so an unknown stored byte becomes
             // an unnamed enum value.
-            dataSampleStatusRecordBuilder.WithQuality((DataSampleQuality) Enum.ToObject(typeof(DataSampleQuality),
-                statusRecordPersistenceDto.Status_Record_Quality));
+            dataSampleStatusRecordBuilder.WithQuality((DataSampleQuality)statusRecordPersistenceDto.Status_Record_Quality);
             dataSampleStatusRecordBuilder.WithIgnoredState(statusRecordPersistenceDto.Status_Record_Is_Ignored);
         }
 

@@ -331,7 +331,7 @@ public class BinaryPostgreSqlTimeSeriesForecastDataRepository<TValue> : ITimeSer
                 Status = dataSample.Status.Priority,
                 IsIgnored = dataSample.IsIgnored,
                 IsValid = dataSample.IsValid,
-                Quality = (byte)dataSample.Quality.GetHashCode(),
+                Quality = (byte)dataSample.Quality,
                 Tags = tags
             };
 
@@ -345,7 +345,7 @@ public class BinaryPostgreSqlTimeSeriesForecastDataRepository<TValue> : ITimeSer
             {
                 // The converter is expected to yield a byte array for the binary column; any other
                 // type fails the cast at runtime.
-                dataSampleModel.Value = (byte[])(object)this.valueConverter.ConvertTo(dataSample.Value)!;
+                dataSampleModel.Value = (byte[])this.valueConverter.ConvertTo(dataSample.Value)!;
             }
 
             var param = new DynamicParameters();
@@ -377,7 +377,7 @@ public class BinaryPostgreSqlTimeSeriesForecastDataRepository<TValue> : ITimeSer
                     .WithStatus(DataSampleStatus.FromPriority((byte)result.Status))
                     .WithIgnoredState(result.Is_Ignored)
                     .WithValidity(result.Is_Valid)
-                    .WithQuality((DataSampleQuality)Enum.ToObject(typeof(DataSampleQuality), result.Quality));
+                    .WithQuality((DataSampleQuality)result.Quality);
 
                 AddTags(result, dataSampleSaved);
 
@@ -391,7 +391,7 @@ public class BinaryPostgreSqlTimeSeriesForecastDataRepository<TValue> : ITimeSer
                     .WithStatus(DataSampleStatus.FromPriority((byte)result.Status))
                     .WithIgnoredState(result.Is_Ignored)
                     .WithValidity(result.Is_Valid)
-                    .WithQuality((DataSampleQuality)Enum.ToObject(typeof(DataSampleQuality), result.Quality));
+                    .WithQuality((DataSampleQuality)result.Quality);
 
                 AddTags(result, dataSampleSaved);
 

@@ -334,7 +334,7 @@ public class BinaryPostgreSqlTimeSeriesRepository<TValue> : ITimeSeriesRepositor
                 Status = dataSample.Status.Priority,
                 IsIgnored = dataSample.IsIgnored,
                 IsValid = dataSample.IsValid,
-                Quality = (byte)dataSample.Quality.GetHashCode(),
+                Quality = (byte)dataSample.Quality,
                 Tags = tags
             };
 
@@ -393,7 +393,7 @@ public class BinaryPostgreSqlTimeSeriesRepository<TValue> : ITimeSeriesRepositor
                         .WithStatus(DataSampleStatus.FromPriority((byte)result.Status))
                         .WithIgnoredState(result.Is_Ignored)
                         .WithValidity(result.Is_Valid)
-                        .WithQuality((DataSampleQuality)Enum.ToObject(typeof(DataSampleQuality), result.Quality));
+                        .WithQuality((DataSampleQuality)result.Quality);
 
                     if (result.StatusRecordPersistenceDtos != null)
                     {
@@ -414,7 +414,7 @@ public class BinaryPostgreSqlTimeSeriesRepository<TValue> : ITimeSeriesRepositor
                         .WithStatus(DataSampleStatus.FromPriority((byte)result.Status))
                         .WithIgnoredState(result.Is_Ignored)
                         .WithValidity(result.Is_Valid)
-                        .WithQuality((DataSampleQuality)Enum.ToObject(typeof(DataSampleQuality), result.Quality));
+                        .WithQuality((DataSampleQuality)result.Quality);
 
                     foreach (var statusRecordPersistenceDto in result.StatusRecordPersistenceDtos)
                     {
@@ -477,7 +477,7 @@ public class BinaryPostgreSqlTimeSeriesRepository<TValue> : ITimeSeriesRepositor
 
             dataSampleStatusRecordBuilder.WithUpdatedTime(statusUpdatedTime);
             dataSampleStatusRecordBuilder.WithValidity(statusRecordPersistenceDto.Status_Record_Is_Valid);
-            dataSampleStatusRecordBuilder.WithQuality((DataSampleQuality)Enum.ToObject(typeof(DataSampleQuality), statusRecordPersistenceDto.Status_Record_Quality));
+            dataSampleStatusRecordBuilder.WithQuality((DataSampleQuality)statusRecordPersistenceDto.Status_Record_Quality);
             dataSampleStatusRecordBuilder.WithIgnoredState(statusRecordPersistenceDto.Status_Record_Is_Ignored);
         }
     }

@@ -200,7 +200,7 @@ public class DoublePostgreSqlTimeSeriesForecastDataRepository : ITimeSeriesForec
         var forecastDtos = await connection.QueryAsync<TimeSeriesForecastPersistenceDto>(commandDefinition);
         // Every requested series appears in the result, with an empty list when no forecast time
         // falls in the interval.
-        var result = timeSeries.ToDictionary(ts => (ts), _ => new List<RallavikSystems.Em2s.TimeSeries.ForecastData.Forecast>());
+        var result = timeSeries.ToDictionary(ts => ts, _ => new List<RallavikSystems.Em2s.TimeSeries.ForecastData.Forecast>());
         foreach (var g in forecastDtos.GroupBy(f => f.Instance_Id))
         {
             var timeSeriesForecast = timeSeriesInstanceIdToTimeSeriesMap[g.Key];
@@ -257,9 +257,9 @@ public class DoublePostgreSqlTimeSeriesForecastDataRepository : ITimeSeriesForec
                 IsIgnored = dataSample.IsIgnored,
                 IsValid = dataSample.IsValid
             };
-            // The quality is stored as its hash code cut to a byte; values outside 0 to 255 lose
+            // The quality is stored as its numeric value cut to a byte; values outside 0 to 255 lose
             // their high bits.
-            dto.Quality = (byte)dataSample.Quality.GetHashCode();
+            dto.Quality = (byte)dataSample.Quality;
             dto.Tags = tags;
 
             // Missing samples are written with a null value instead of their numeric value.

@@ -240,7 +240,7 @@ public class DoublePostgreSqlTimeSeriesRepository : ITimeSeriesRepository<double
                 Status = dataSample.Status.Priority,
                 IsIgnored = dataSample.IsIgnored,
                 IsValid = dataSample.IsValid,
-                Quality = (byte)dataSample.Quality.GetHashCode(),
+                Quality = (byte)dataSample.Quality,
                 Tags = serializedTag
             };
             // A missing sample is stored as SQL NULL, whatever its Value holds.
@@ -323,9 +323,9 @@ public class DoublePostgreSqlTimeSeriesRepository : ITimeSeriesRepository<double
                     {
                         await writer.WriteAsync(DBNull.Value, NpgsqlDbType.Double, cancellationToken);
                     }
-                    // Quality is written as its hash code cast to byte, the same encoding as the
+                    // Quality is written as its numeric value cast to byte, the same encoding as the
                     // function path, so the two paths store the same value.
-                    await writer.WriteAsync((byte)dataSample.Quality.GetHashCode(), NpgsqlDbType.Smallint, cancellationToken);
+                    await writer.WriteAsync((byte)dataSample.Quality, NpgsqlDbType.Smallint, cancellationToken);
                     await writer.WriteAsync(dataSample.Status.Priority, NpgsqlDbType.Smallint, cancellationToken);
                     await writer.WriteAsync(serializedTag, NpgsqlDbType.Text, cancellationToken);
                     await writer.WriteAsync(dataSample.IsIgnored, NpgsqlDbType.Boolean, cancellationToken);

@@ -49,26 +49,26 @@ public static class PostgreSqlDataSampleAccessor<TValue>
         IValueReader<TValue> valueReader,
         CancellationToken cancellationToken)
     {
-        var time = DateTime.SpecifyKind(reader.GetDateTime(0), DateTimeKind.Utc);
-        var updatedTime = DateTime.SpecifyKind(reader.GetDateTime(1), DateTimeKind.Utc);
-        var status = reader.GetByte(2);
-        var quality = reader.GetByte(4);
-        var isIgnored = reader.GetBoolean(5);
-        var isValid = reader.GetBoolean(6);
+        var time = DateTime.SpecifyKind(reader.GetDateTime(SelectQueryColumns.TimeIndex), DateTimeKind.Utc);
+        var updatedTime = DateTime.SpecifyKind(reader.GetDateTime(SelectQueryColumns.UpdatedTimeIndex), DateTimeKind.Utc);
+        var status = reader.GetByte(SelectQueryColumns.StatusIndex);
+        var quality = reader.GetByte(SelectQueryColumns.QualityIndex);
+        var isIgnored = reader.GetBoolean(SelectQueryColumns.IsIgnoredIndex);
+        var isValid = reader.GetBoolean(SelectQueryColumns.IsValidIndex);
         // Tags sit at column 7 when included; status-record columns then start one past the tag
         // column, at 8, or at 7 without tags.
         var tagOrdinal = query.IncludeTags ? 7 : 6;
 
         DataSampleBuilder<TValue> dataSample;
         // A NULL value column makes a missing sample that still keeps its time and updated time.
-        if (reader.IsDBNull(3))
+        if (reader.IsDBNull(SelectQueryColumns.ValueIndex))
         {
             dataSample = DataSample<TValue>
                 .CreateMissing(time, updatedTime);
         }
         else
         {
-            var value = valueReader.ReadValue(reader, 3);
+            var value = valueReader.ReadValue(reader, SelectQueryColumns.ValueIndex);
             dataSample = DataSample
                 .Create(time, value);
         }
@@ -156,7 +156,7 @@ public static class PostgreSqlDataSampleAccessor<TValue>
             if (includeTags)
                 AddTagsIfPresent(reader, ordinalColumn + 6, recordBuilder);
         } while ((hasMoreRows = await reader.ReadAsync(cancellationToken)) &&
-                 DateTime.SpecifyKind(reader.GetDateTime(0), DateTimeKind.Utc) == currentTime);
+                 DateTime.SpecifyKind(reader.GetDateTime(SelectQueryColumns.TimeIndex), DateTimeKind.Utc) == currentTime);
 
         // After the loop either another sample row exists (returns true) or reader is exhausted (false)
         return hasMoreRows;
@@ -221,7 +221,7 @@ public static class PostgreSqlDataSampleAccessor<TValue>
         await using var reader = await command.ExecuteReaderAsync(cancellationToken);
 
         // A forecast with no sample in the interval comes back as one row with NULL sample columns.
-        if (await reader.ReadAsync(cancellationToken) && !reader.IsDBNull(0))
+        if (await reader.ReadAsync(cancellationToken) && !reader.IsDBNull(SelectQueryColumns.TimeIndex))
             while (await ReadAndBuildDataSampleAsync(query.DataSamplesQuery, dataSampleList, reader, valueReader, cancellationToken)) ;
 
         // Null rather than an empty forecast when no rows match.

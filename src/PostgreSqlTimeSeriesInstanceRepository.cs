@@ -50,14 +50,14 @@ public class PostgreSqlTimeSeriesInstanceRepository : ITimeSeriesInstanceReposit
         
         // Two callers that miss at the same time both load the container; TryAdd keeps the first
         // task stored and drops the other.
-        Task<IDataContainerTimeSeriesInstances> timeSeriesInstancesContain
+        Task<IDataContainerTimeSeriesInstances> newContainerTimeSeriesInstances
             = CreateTimeSeriesInstancesAsync(dataContainer, tableToJoin, cancellationToken);
         
-        IDataContainerTimeSeriesInstances dataContainerInstances = await timeSeriesInstancesContain;
+        IDataContainerTimeSeriesInstances dataContainerInstances = await newContainerTimeSeriesInstances;
         TimeSeriesInstance timeSeriesInstance = await dataContainerInstances.GetAsync(timeSeriesId, cancellationToken);
                 
         // Caching happens only after the lookup returns, so a failed load or lookup is not stored.
-        dataContainerTimeSeriesInstances.TryAdd(dataContainer.Id, timeSeriesInstancesContain);
+        dataContainerTimeSeriesInstances.TryAdd(dataContainer.Id, newContainerTimeSeriesInstances);
 
         return timeSeriesInstance;
     }

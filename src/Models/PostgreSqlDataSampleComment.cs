@@ -34,7 +34,7 @@ public class PostgreSqlDataSampleComment : IDataSamplesCommentPersistence
 
     public string CreatedBy { get; set; } = null!;
 
-    DateTime updatedtedTime;
+    DateTime updatedTime;
     /// <summary>
     /// Same UTC marking as CreatedDateTime, without conversion.
     /// </summary>
@@ -42,11 +42,11 @@ public class PostgreSqlDataSampleComment : IDataSamplesCommentPersistence
     {
         get
         {
-            return updatedtedTime;
+            return updatedTime;
         }
         set
         {
-            updatedtedTime = DateTime.SpecifyKind(value, DateTimeKind.Utc);
+            updatedTime = DateTime.SpecifyKind(value, DateTimeKind.Utc);
         }
     }
 

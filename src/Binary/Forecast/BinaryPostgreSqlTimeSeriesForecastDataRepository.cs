@@ -131,24 +131,24 @@ public class BinaryPostgreSqlTimeSeriesForecastDataRepository<TValue> : ITimeSer
                     throw;
                 }
 
-                var dataSampleSaveds = new List<SavedDataSample<TValue>>(uniqueDataSamplesByUpdatedTime.Count);
+                var savedDataSamples = new List<SavedDataSample<TValue>>(uniqueDataSamplesByUpdatedTime.Count);
 
                 foreach (var sample in uniqueDataSamplesByUpdatedTime.Values)
                 {
                     if (finalForecastDataSamples.TryGetValue(sample.Time, out var savedSample))
                     {
-                        dataSampleSaveds.Add(new SavedDataSample<TValue>(sample, savedSample));
+                        savedDataSamples.Add(new SavedDataSample<TValue>(sample, savedSample));
                     }
                     else
                     {
                         // When no saved sample comes back for a time, the input sample stands in
                         // as its own saved version. This happens when the changeset flag tells the
                         // function not to return saved samples.
-                        dataSampleSaveds.Add(new SavedDataSample<TValue>(sample, sample));
+                        savedDataSamples.Add(new SavedDataSample<TValue>(sample, sample));
                     }
                 }
 
-                savedTimeSeriesForecastDataSamples.Add(new SavedTimeSeriesForecastDataSamples<TValue>(dataSamples.TimeSeries, dataSamples.Forecast.Forecast, dataSampleSaveds));
+                savedTimeSeriesForecastDataSamples.Add(new SavedTimeSeriesForecastDataSamples<TValue>(dataSamples.TimeSeries, dataSamples.Forecast.Forecast, savedDataSamples));
             }
             else
             {
@@ -200,12 +200,12 @@ public class BinaryPostgreSqlTimeSeriesForecastDataRepository<TValue> : ITimeSer
 
         var instanceMap = new Dictionary<int, ITimeSeries>(timeSeries.Count);
 
-        foreach (var timeSeriesSample in timeSeries)
+        foreach (var requestedTimeSeries in timeSeries)
         {
-            var instance = await instanceRepository.GetAsync(dataContainer, timeSeriesSample.Id, TimeSeriesForecastBinary, cancellationToken);
+            var instance = await instanceRepository.GetAsync(dataContainer, requestedTimeSeries.Id, TimeSeriesForecastBinary, cancellationToken);
             // Add throws when two requested series resolve to the same instance id, including when
             // the same series is passed twice.
-            instanceMap.Add(instance.Id, timeSeriesSample);
+            instanceMap.Add(instance.Id, requestedTimeSeries);
         }
 
         var sqlTimes = PostgreSqlQueryBuilder.GetSelectForecastTimeQuery(TableForecastName);

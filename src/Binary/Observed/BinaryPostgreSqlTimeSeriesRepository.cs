@@ -435,11 +435,11 @@ public class BinaryPostgreSqlTimeSeriesRepository<TValue> : ITimeSeriesRepositor
     /// Tag entries with a null value are restored as name-only tags, which mirrors how tags without
     /// a value were serialized.
     /// </summary>
-    private static void AddTags(DataSamplePersistenceDto<byte[]> distinctResults, DataSampleBuilder<TValue> dataSampleSaved)
+    private static void AddTags(DataSamplePersistenceDto<byte[]> result, DataSampleBuilder<TValue> dataSampleSaved)
     {
-        if (distinctResults.Tags != null)
+        if (result.Tags != null)
         {
-            List<TagPersistenceDto>? persistentTags = JsonSerializer.Deserialize<List<TagPersistenceDto>>(distinctResults.Tags);
+            List<TagPersistenceDto>? persistentTags = JsonSerializer.Deserialize<List<TagPersistenceDto>>(result.Tags);
             foreach (TagPersistenceDto persistenceTag in persistentTags!)
             {
                 if (persistenceTag.Value != null)

@@ -41,13 +41,12 @@ namespace Lordetro.Em2s.TimeSeries.PostgreSql.Scalar
                 return dataSampleBuilder;
             }
 
-            List<StatusRecordPersistenceDto<T>>? statusRecordPersistenceDtos = StatusRecordPersistenceDtos;
-            if (statusRecordPersistenceDtos == null)
+            if (StatusRecordPersistenceDtos == null)
             {
                 return dataSampleBuilder;
             }
 
-            foreach (StatusRecordPersistenceDto<T> statusRecordPersistenceDto in statusRecordPersistenceDtos)
+            foreach (StatusRecordPersistenceDto<T> statusRecordPersistenceDto in StatusRecordPersistenceDtos)
             {
                 DataSampleConverterIncludeStatusRecord(includeTags, dataSampleBuilder, statusRecordPersistenceDto);
             }

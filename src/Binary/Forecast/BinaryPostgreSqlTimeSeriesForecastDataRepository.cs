@@ -321,7 +321,7 @@ public class BinaryPostgreSqlTimeSeriesForecastDataRepository<TValue> : ITimeSer
             // tags read back as no tags.
             if (dataSample.Tags.Count > 0)
             {
-                tags = System.Text.Json.JsonSerializer.Serialize(dataSample.Tags, jsonSerializerOptions);
+                tags = JsonSerializer.Serialize(dataSample.Tags, jsonSerializerOptions);
             }
 
             var dataSampleModel = new PostgreSqlTimeSeriesForecastDataSampleBinary
@@ -385,7 +385,7 @@ public class BinaryPostgreSqlTimeSeriesForecastDataRepository<TValue> : ITimeSer
             }
             else if (result.Value is not null)
             {
-                var convertedValue = valueConverter.ConvertFrom((object)result.Value);
+                var convertedValue = valueConverter.ConvertFrom(result.Value);
                 var dataSampleSaved = new DataSampleBuilder<TValue>(DateTime.SpecifyKind(result.Inserted_Time, DateTimeKind.Utc), convertedValue)
                     .WithUpdatedTime(DateTime.SpecifyKind(result.Updated_Time, DateTimeKind.Utc))
                     .WithStatus(DataSampleStatus.FromPriority((byte)result.Status))

@@ -295,8 +295,7 @@ public class DoublePostgreSqlTimeSeriesRepository : ITimeSeriesRepository<double
         {
             // The temporary table has to exist in this connection and transaction before COPY can
             // write into it.
-            var createTempTableSqlCommand = PostgreSqlQueryBuilder.CreateTempTable;
-            var command = new NpgsqlCommand(createTempTableSqlCommand, connection, transaction);
+            var command = new NpgsqlCommand(PostgreSqlQueryBuilder.CreateTempTable, connection, transaction);
             await using (command.ConfigureAwait(false))
             {
                 await command.ExecuteNonQueryAsync(cancellationToken);
@@ -331,7 +330,6 @@ public class DoublePostgreSqlTimeSeriesRepository : ITimeSeriesRepository<double
                     await writer.WriteAsync(dataSample.IsIgnored, NpgsqlDbType.Boolean, cancellationToken);
                     await writer.WriteAsync(dataSample.IsValid, NpgsqlDbType.Boolean, cancellationToken);
                     await writer.WriteAsync(dataSample.UpdatedTime, NpgsqlDbType.Timestamp, cancellationToken);
-                    serializedTag = null;
                 }
 
                 // Without CompleteAsync, disposing the importer cancels the COPY and none of the
@@ -340,8 +338,7 @@ public class DoublePostgreSqlTimeSeriesRepository : ITimeSeriesRepository<double
                 logger.LogDebug("The data has been copied in the temporary table");
             }
 
-            var upsertDataSampleDoubleSqlCommand = PostgreSqlQueryBuilder.UpsertDataSampleDouble;
-            var upsertCommand = new NpgsqlCommand(upsertDataSampleDoubleSqlCommand, connection, transaction);
+            var upsertCommand = new NpgsqlCommand(PostgreSqlQueryBuilder.UpsertDataSampleDouble, connection, transaction);
             await using (upsertCommand.ConfigureAwait(false))
             {
                 // The upsert moves the rows from the temporary table into the sample table within
@@ -539,8 +536,7 @@ public class DoublePostgreSqlTimeSeriesRepository : ITimeSeriesRepository<double
             deletedDataSamplesCount += deletedCount;
         } while (deletedCount > 0);
 
-        var deleted = new DeletedTimeSeriesDataSamplesResult(timeSeriesToDelete.TimeSeries, deletedDataSamplesCount);
-        return deleted;
+        return new DeletedTimeSeriesDataSamplesResult(timeSeriesToDelete.TimeSeries, deletedDataSamplesCount);
     }
 
     /// <summary>

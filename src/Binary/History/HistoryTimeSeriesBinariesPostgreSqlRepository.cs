@@ -20,7 +20,7 @@ namespace Lordetro.Em2s.TimeSeries.PostgreSql.Binary.History
         /// Shared by every operation this history context refuses: deletion, saving and property
         /// access.
         /// </summary>
-        private const string NotSupportedOperationErrorMessage = $"Operation not supported in history context";
+        private const string NotSupportedOperationErrorMessage = "Operation not supported in history context";
 
         /// <summary>
         /// Sample type name passed to the instance repository to resolve binary instances.
